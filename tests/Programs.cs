@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Shizuku.Tests
+{
+    /// <summary>Runs the built programs of bin/ under Mono, as their users start them.</summary>
+    static class Programs
+    {
+        public static readonly string Bin = findBin();
+
+        static string findBin()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Shizuku.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(dir, "bin");
+        }
+
+        public static Process Start(string exe, string workDir, string args = "")
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "--debug \"" + Path.Combine(Bin, exe) + "\" " + args)
+            {
+                WorkingDirectory = workDir,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            return Process.Start(info);
+        }
+
+        /// <summary>Runs a program to its end (Enter on its standard input) and gives what it printed.</summary>
+        public static string Run(string exe, string workDir, string args = "", int timeoutMs = 60000)
+        {
+            using (Process p = Start(exe, workDir, args))
+            {
+                var output = p.StandardOutput.ReadToEndAsync();
+                var err = p.StandardError.ReadToEndAsync();
+                p.StandardInput.WriteLine();
+                p.StandardInput.Close();
+                if (!p.WaitForExit(timeoutMs)) { p.Kill(); throw new TimeoutException(exe + " did not end: " + output.Result); }
+                return output.Result + err.Result;
+            }
+        }
+
+        public static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "shizuku-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+}
