@@ -17,6 +17,7 @@ namespace Shizuku.Tests
             return Path.Combine(dir, "bin");
         }
 
+        /// <summary>Starts 'exe' of bin/ (or the one at the full path 'exe') under Mono.</summary>
         public static Process Start(string exe, string workDir, string args = "")
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "--debug \"" + Path.Combine(Bin, exe) + "\" " + args)
@@ -42,6 +43,16 @@ namespace Shizuku.Tests
                 if (!p.WaitForExit(timeoutMs)) { p.Kill(); throw new TimeoutException(exe + " did not end: " + output.Result); }
                 return output.Result + err.Result;
             }
+        }
+
+        /// <summary>A new folder holding a copy of the built programs, as a user lays them out.</summary>
+        public static string Install()
+        {
+            string dir = NewFolder();
+            foreach (string f in Directory.GetFiles(Bin))
+                if (f.EndsWith(".exe") || f.EndsWith(".dll"))
+                    File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            return dir;
         }
 
         public static string NewFolder()

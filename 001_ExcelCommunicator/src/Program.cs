@@ -87,9 +87,8 @@ namespace ExcelCommunicator
         static void Main(string[] args)
         {
             string path = Assembly.GetExecutingAssembly().Location;
-            // Cuts the file name off the executable path to get its folder. This assumes a
-            // backslash separator, which holds on .NET Framework under Windows.
-            path = path.Remove(path.LastIndexOf("\\"));
+            // Cuts the file name off the executable path to get its folder.
+            path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 
             if (!File.Exists(path + Path.DirectorySeparatorChar + "ExclusivePort.csv"))
             {

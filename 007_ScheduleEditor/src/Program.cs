@@ -21,7 +21,7 @@ namespace ScheduleEditor
             string csvDir = Assembly.GetExecutingAssembly().Location;
             // The CSV files are looked up in the folder of the executable, not the working
             // directory.
-            csvDir = csvDir.Remove(csvDir.LastIndexOf("\\"));
+            csvDir = csvDir.Remove(csvDir.LastIndexOf(Path.DirectorySeparatorChar));
             if (!File.Exists(csvDir + Path.DirectorySeparatorChar + "ExclusivePort.csv"))
             {
                 Console.WriteLine();
