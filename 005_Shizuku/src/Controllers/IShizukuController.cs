@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Shizuku.Models;
 
 namespace Shizuku.Controllers
 {

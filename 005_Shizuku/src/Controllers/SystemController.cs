@@ -1,6 +1,6 @@
-using Popolo.ThermalSensationModel.Fanger;
 using System;
 using System.IO.BACnet;
+using Shizuku.Models;
 
 namespace Shizuku.Controllers
 {

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using Shizuku.Controllers;
+using Shizuku.Models;
+
+namespace Shizuku
+{
+    /// <summary>
+    /// The emulator's start. Settings are "name=value" arguments, each with a default:
+    /// start=yyyy-MM-dd (today), rate=60 (simulated seconds per real second), speed=on (off: as fast
+    /// as it can), ip=127.0.0.1 (written to ExclusivePort.csv), backup=FILE (where a backup is saved;
+    /// Shizuku.backup beside the executable), resume=FILE (a backup to resume from).
+    /// </summary>
+    class Program
+    {
+        const uint BUILDING_ID = 1;
+        const double TIME_STEP = 60;    // [s]
+
+        static void Main(string[] args)
+        {
+            string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            Dictionary<string, string> settings = new Dictionary<string, string>
+            {
+                { "start", DateTime.Today.ToString("yyyy-MM-dd") }, { "rate", "60" }, { "speed", "on" },
+                { "ip", "127.0.0.1" }, { "backup", Path.Combine(dir, "Shizuku.backup") }, { "resume", "" },
+            };
+            foreach (string arg in args)
+            {
+                int eq = arg.IndexOf('=');
+                if (eq < 0 || !settings.ContainsKey(arg.Substring(0, eq)))
+                {
+                    Console.WriteLine("Unknown setting \"" + arg + "\"; settings are " + string.Join(", ", settings.Keys) + " (name=value).");
+                    return;
+                }
+                settings[arg.Substring(0, eq)] = arg.Substring(eq + 1);
+            }
+
+            Building building;
+            SystemController systemController;
+            if (settings["resume"] != "")
+            {
+                object[] state;
+                using (FileStream fs = File.OpenRead(settings["resume"]))
+                    state = (object[])new BinaryFormatter().Deserialize(fs);
+                building = (Building)state[0];
+                systemController = (SystemController)state[1];
+                systemController.MakeBackup = false;    // the saved flag asked for this backup
+                Console.WriteLine("Resumed from " + settings["resume"] + " at " + building.Now);
+            }
+            else
+            {
+                building = new Building(BUILDING_ID, TIME_STEP, DateTime.ParseExact(settings["start"], "yyyy-MM-dd", CultureInfo.InvariantCulture));
+                systemController = new SystemController(building.ID, uint.Parse(settings["rate"]), settings["speed"] != "off");
+            }
+
+            systemController.Initialize(building);
+            Dictionary<uint, int> portList = new Dictionary<uint, int>();
+            systemController.StartService(building, ref portList);
+
+            // The tools read the devices' addresses from here: the IP, then "deviceId,port" a device.
+            using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "ExclusivePort.csv")))
+            {
+                sw.WriteLine(settings["ip"]);
+                foreach (KeyValuePair<uint, int> p in portList) sw.WriteLine(p.Key + "," + p.Value);
+            }
+            Console.WriteLine("Serving " + portList.Count + " devices; Ctrl+C stops.");
+
+            Stopwatch watch = Stopwatch.StartNew();
+            while (true)
+            {
+                systemController.UpdateManipulatedVariables(building);
+                building.Update();
+                systemController.UpdateMeasuredVariables(building);
+
+                if (building.Now.Minute == 0 && building.Now.Second == 0)
+                    Console.WriteLine(building.Now.ToString("yyyy/MM/dd HH:mm"));
+
+                if (systemController.MakeBackup)
+                {
+                    using (FileStream fs = File.Create(settings["backup"]))
+                        new BinaryFormatter().Serialize(fs, new object[] { building, systemController });
+                    systemController.MakeBackup = false;
+                    Console.WriteLine("Backup saved to " + settings["backup"]);
+                }
+
+                // At most AccerarationRate simulated seconds per real second while the speed is controlled.
+                if (systemController.ControlCalcSpeed)
+                {
+                    int wait = (int)(building.TimeStep * 1000 / systemController.AccerarationRate - watch.ElapsedMilliseconds);
+                    if (wait > 0) Thread.Sleep(wait);
+                }
+                watch.Restart();
+            }
+        }
+    }
+}
