@@ -1,7 +1,4 @@
-using Popolo.Core.ExtensionMethods;
 using Popolo.HVAC.Circuit;
-using Popolo.HVAC.SourceSide;
-using Popolo.Physics.Fluid;
 using Shizuku.Models;
 using System;
 using System.Collections.Generic;

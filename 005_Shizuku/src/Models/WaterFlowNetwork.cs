@@ -3,8 +3,6 @@ namespace Shizuku.Models
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Popolo.Numerics;
-    using Popolo.ThermophysicalProperty;
     using Popolo.HVAC.Circuit;
 
     /// <summary>
