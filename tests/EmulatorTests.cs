@@ -24,6 +24,8 @@ namespace Shizuku.Tests
                 Assert.True(c.Write(SYSTEM, Kind.BO, 7, 1u));
                 Emulator.Wait(() => (uint)c.Read(SYSTEM, Kind.BO, 7) == 0, 30, "the backup flag to clear");
                 Assert.True(File.Exists(backup));
+                // At full speed the whole building runs a simulated day.
+                Emulator.Wait(() => { lock (emulator.Output) return emulator.Output.ToString().Contains("2026/07/02 00:00"); }, 120, "a simulated day");
             }
             using (Emulator emulator = new Emulator("resume=" + backup, dir))
                 Assert.Equal(120u, new TestCommunicator(emulator.Addresses).Read(SYSTEM, Kind.AO, 0));

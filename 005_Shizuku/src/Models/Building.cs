@@ -2,10 +2,12 @@ using System;
 
 namespace Shizuku.Models
 {
-    /// <summary>The simulated building and its clock.</summary>
+    /// <summary>The simulated building: its clock, the outdoor air, the zones, the air side and the plant.</summary>
     [Serializable]
     public class Building
     {
+        private Sensor oaThermo, oaHumid;
+
         /// <summary>Building number; its devices are ID * 100000 + block.</summary>
         public uint ID { get; private set; }
 
@@ -15,17 +17,52 @@ namespace Shizuku.Models
         /// <summary>The simulated clock.</summary>
         public DateTime Now { get; private set; }
 
+        /// <summary>[°C]</summary>
+        public double OutdoorTemperature { get; private set; }
+
+        /// <summary>[kg/kg]</summary>
+        public double OutdoorHumidityRatio { get; private set; }
+
+        /// <summary>Outdoor temperature [°C].</summary>
+        public ImmutableSensor OAThermoMeter { get { return oaThermo; } }
+
+        /// <summary>Outdoor relative humidity [%].</summary>
+        public ImmutableSensor OAHumidityMeter { get { return oaHumid; } }
+
+        public HeatLoadSystem HeatLoadSystem { get; private set; }
+        public AirConditioningSystem AirConditioningSystem { get; private set; }
+        public HeatSourceSystem HeatSourceSystem { get; private set; }
+
         public Building(uint id, double timeStep, DateTime start)
         {
             ID = id;
             TimeStep = timeStep;
             Now = start;
+            updateOutdoor();
+            oaThermo = new Sensor(50, 1, OutdoorTemperature);
+            oaHumid = new Sensor(50, 1, Psychrometrics.RelativeHumidity(OutdoorTemperature, OutdoorHumidityRatio));
+            HeatLoadSystem = new HeatLoadSystem();
+            HeatLoadSystem.Sun.Update(Now);
+            AirConditioningSystem = new AirConditioningSystem(HeatLoadSystem);
+            HeatSourceSystem = new HeatSourceSystem(timeStep);
         }
 
-        /// <summary>Advances the building by one step.</summary>
+        private void updateOutdoor()
+        {
+            OutdoorTemperature = Weather.Temperature(Now);
+            OutdoorHumidityRatio = Weather.HumidityRatio(Now);
+        }
+
+        /// <summary>One step: the clock, the outdoor air and the sun, the zones, the air side, the plant, the outdoor meters.</summary>
         public void Update()
         {
             Now = Now.AddSeconds(TimeStep);
+            updateOutdoor();
+            HeatLoadSystem.Update(this);
+            AirConditioningSystem.Update(this);
+            HeatSourceSystem.Update(this);
+            oaThermo.Update(TimeStep, OutdoorTemperature);
+            oaHumid.Update(TimeStep, Psychrometrics.RelativeHumidity(OutdoorTemperature, OutdoorHumidityRatio));
         }
     }
 }
