@@ -70,5 +70,27 @@ namespace Shizuku.Tests
             Assert.True(tank[0].Value > tank[8].Value + 3);
             Assert.True(hss.HeatStorageSystem.StorageHEXCalorimeter.InstantaneousValue < -100);
         }
+    
+        [Fact]
+        public void OccupantsComeInOnWeekdaysAndAreDissatisfiedWhenFarTooWarm()
+        {
+            // A Wednesday in July with no air conditioning.
+            Building b = new Building(1, 60, new DateTime(2026, 7, 15));
+            ImmutableOccupant[] all = b.Tenants.Tenants.SelectMany(t => t.Occupants).ToArray();
+            Action<int> runTo = hour => { while (b.Now.Hour != hour) b.Update(); };
+
+            runTo(10);
+            ImmutableOccupant[] present = all.Where(o => o.Worker.StayInOffice).ToArray();
+            Assert.NotEmpty(present);
+            Assert.All(present, o => Assert.True(o.DeskZone.Equals(o.CurrentZone) && o.StayZoneNumber > 0));
+
+            runTo(15);
+            ImmutableOccupant[] hot = all.Where(o => o.CurrentZone != null && o.CurrentZone.Temperature > 31).ToArray();
+            Assert.NotEmpty(hot);
+            Assert.All(hot, o => Assert.True(o.Dissatisfied && o.ThermalSensation > 1.5));
+
+            runTo(23);
+            Assert.All(all, o => Assert.True(!o.Worker.StayInOffice && o.CurrentZone == null && o.StayZoneNumber == 0));
+        }
     }
 }

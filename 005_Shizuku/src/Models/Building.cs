@@ -32,6 +32,7 @@ namespace Shizuku.Models
         public HeatLoadSystem HeatLoadSystem { get; private set; }
         public AirConditioningSystem AirConditioningSystem { get; private set; }
         public HeatSourceSystem HeatSourceSystem { get; private set; }
+        public TenantList Tenants { get; private set; }
 
         public Building(uint id, double timeStep, DateTime start)
         {
@@ -45,6 +46,7 @@ namespace Shizuku.Models
             HeatLoadSystem.Sun.Update(Now);
             AirConditioningSystem = new AirConditioningSystem(HeatLoadSystem);
             HeatSourceSystem = new HeatSourceSystem(timeStep);
+            Tenants = new TenantList(this);
         }
 
         private void updateOutdoor()
@@ -53,12 +55,13 @@ namespace Shizuku.Models
             OutdoorHumidityRatio = Weather.HumidityRatio(Now);
         }
 
-        /// <summary>One step: the clock, the outdoor air and the sun, the zones, the air side, the plant, the outdoor meters.</summary>
+        /// <summary>One step: the clock, the outdoor air and the sun, the zones, the occupants, the air side, the plant, the outdoor meters.</summary>
         public void Update()
         {
             Now = Now.AddSeconds(TimeStep);
             updateOutdoor();
             HeatLoadSystem.Update(this);
+            Tenants.Update(this);
             AirConditioningSystem.Update(this);
             HeatSourceSystem.Update(this);
             oaThermo.Update(TimeStep, OutdoorTemperature);
