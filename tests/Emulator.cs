@@ -9,7 +9,7 @@ using System.Threading;
 namespace Shizuku.Tests
 {
     /// <summary>The built emulator running under Mono in a folder of its own, and the addresses it wrote.</summary>
-    sealed class Emulator : IDisposable
+    public sealed class Emulator : IDisposable
     {
         public readonly string Dir;
         public readonly StringBuilder Output = new StringBuilder();

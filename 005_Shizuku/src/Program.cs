@@ -41,8 +41,12 @@ namespace Shizuku
                 settings[arg.Substring(0, eq)] = arg.Substring(eq + 1);
             }
 
-            Building building;
+            // The served building, and a reference stepped on the same clock under the controllers'
+            // default settings, never served, against which the reduction rates are reckoned.
+            Building building, reference;
             SystemController systemController;
+            BuildingController buildingController, referenceController;
+            double[] sums;  // since the start: energy and dissatisfied of the building, then of the reference
             if (settings["resume"] != "")
             {
                 object[] state;
@@ -50,18 +54,30 @@ namespace Shizuku
                     state = (object[])new BinaryFormatter().Deserialize(fs);
                 building = (Building)state[0];
                 systemController = (SystemController)state[1];
+                buildingController = (BuildingController)state[2];
+                reference = (Building)state[3];
+                referenceController = (BuildingController)state[4];
+                sums = (double[])state[5];
                 systemController.MakeBackup = false;    // the saved flag asked for this backup
                 Console.WriteLine("Resumed from " + settings["resume"] + " at " + building.Now);
             }
             else
             {
-                building = new Building(BUILDING_ID, TIME_STEP, DateTime.ParseExact(settings["start"], "yyyy-MM-dd", CultureInfo.InvariantCulture));
+                DateTime start = DateTime.ParseExact(settings["start"], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                building = new Building(BUILDING_ID, TIME_STEP, start);
+                reference = new Building(BUILDING_ID, TIME_STEP, start);
                 systemController = new SystemController(building.ID, uint.Parse(settings["rate"]), settings["speed"] != "off");
+                buildingController = new BuildingController(building);
+                referenceController = new BuildingController(reference);
+                sums = new double[4];
             }
 
             systemController.Initialize(building);
+            buildingController.Initialize(building);
+            referenceController.Initialize(reference);
             Dictionary<uint, int> portList = new Dictionary<uint, int>();
             systemController.StartService(building, ref portList);
+            buildingController.StartService(building, ref portList);
 
             // The tools read the devices' addresses from here: the IP, then "deviceId,port" a device.
             using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "ExclusivePort.csv")))
@@ -75,7 +91,27 @@ namespace Shizuku
             while (true)
             {
                 systemController.UpdateManipulatedVariables(building);
+                buildingController.UpdateManipulatedVariables(building);
+                referenceController.UpdateManipulatedVariables(reference);
                 building.Update();
+                reference.Update();
+                buildingController.UpdateMeasuredVariables(building);
+                referenceController.UpdateMeasuredVariables(reference);
+
+                uint stay, dissatisfied, referenceStay, referenceDissatisfied;
+                countOccupants(building, out stay, out dissatisfied);
+                countOccupants(reference, out referenceStay, out referenceDissatisfied);
+                systemController.StayNumber = stay;
+                systemController.DissatisfiedNumber = dissatisfied;
+                double energy = building.PowerConsumption, referenceEnergy = reference.PowerConsumption;
+                sums[0] += energy;
+                sums[1] += dissatisfied;
+                sums[2] += referenceEnergy;
+                sums[3] += referenceDissatisfied;
+                systemController.EnergyReductionRate = reductionRate(sums[0], sums[2]);
+                systemController.DissatisfiedOccupantReductionRate = reductionRate(sums[1], sums[3]);
+                systemController.EnergyReductionRate_Instantaneous = reductionRate(energy, referenceEnergy);
+                systemController.DissatisfiedOccupantReductionRate_Instantaneous = reductionRate(dissatisfied, referenceDissatisfied);
                 systemController.UpdateMeasuredVariables(building);
 
                 if (building.Now.Minute == 0 && building.Now.Second == 0)
@@ -84,7 +120,7 @@ namespace Shizuku
                 if (systemController.MakeBackup)
                 {
                     using (FileStream fs = File.Create(settings["backup"]))
-                        new BinaryFormatter().Serialize(fs, new object[] { building, systemController });
+                        new BinaryFormatter().Serialize(fs, new object[] { building, systemController, buildingController, reference, referenceController, sums });
                     systemController.MakeBackup = false;
                     Console.WriteLine("Backup saved to " + settings["backup"]);
                 }
@@ -97,6 +133,25 @@ namespace Shizuku
                 }
                 watch.Restart();
             }
+        }
+
+        /// <summary>Occupants in the building, and those of them dissatisfied.</summary>
+        static void countOccupants(Building building, out uint stay, out uint dissatisfied)
+        {
+            stay = dissatisfied = 0;
+            foreach (ImmutableTenant tenant in building.Tenants.Tenants)
+                foreach (ImmutableOccupant o in tenant.Occupants)
+                {
+                    if (!o.Worker.StayInOffice) continue;
+                    stay++;
+                    if (o.Dissatisfied) dissatisfied++;
+                }
+        }
+
+        /// <summary>1 − controlled / reference; 0 while the reference is 0.</summary>
+        static double reductionRate(double controlled, double reference)
+        {
+            return reference == 0 ? 0 : 1 - controlled / reference;
         }
     }
 }

@@ -915,10 +915,9 @@ namespace Shizuku.Controllers
             var ahu = building.AirConditioningSystem.AHUs[FloorNumber][AHUNumber];
             for (int i = 0; i < ahu.VAVNumber; ++i)
             {
-                // Only the last VAV checked decides oper and low, because each pass of the loop
-                // overwrites them.
-                oper = 1.0 <= ahu.VAVNetwork.GetVAVOpeningRate(i);
-                low = ahu.VAVNetwork.GetVAVOpeningRate(i) <= MIN_VAV_OPENINGRATE;
+                // oper is true if any VAV is fully open, low if any VAV is at its minimum.
+                oper |= 1.0 <= ahu.VAVNetwork.GetVAVOpeningRate(i);
+                low |= ahu.VAVNetwork.GetVAVOpeningRate(i) <= MIN_VAV_OPENINGRATE;
             }
             // In Cooling, a fully open VAV means the air is not cold enough, so the setpoint drops
             // by 0.5 ℃ with a floor of 8 ℃. For example, 16.5 ℃ becomes 16.0 ℃. A VAV at or below

@@ -1,6 +1,7 @@
 using BaCSharp;
 using System;
 using System.IO.BACnet;
+using Shizuku.Models;
 
 namespace Shizuku.Controllers
 {

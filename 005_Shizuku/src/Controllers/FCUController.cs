@@ -2,6 +2,7 @@ namespace Shizuku.Controllers
 {
     using System;
     using System.IO.BACnet;
+    using Shizuku.Models;
     using DateTime = System.DateTime;
 
     /// <summary>

@@ -126,6 +126,11 @@ namespace Shizuku.Controllers
         private int opStageC = 0;
 
         /// <summary>
+        /// The last commands of stage control, held while the stage-change delay runs.
+        /// </summary>
+        private bool ahpOp_C, arOp_C, hexOp_C, ahpOp_H, arOp_H, hexOp_H;
+
+        /// <summary>
         /// 運転ステージ
         /// </summary>
         [NonSerialized]
@@ -593,20 +598,11 @@ namespace Shizuku.Controllers
                 if (building.HeatSourceSystem.IsHeatStorageMode && whsController.IsFullyCharged)
                     building.HeatSourceSystem.IsHeatStorageMode = false;
 
-                bool ahpOp_C = false;
-                bool arOp_C = false;
-                bool hexOp_C = false;
-
-                bool ahpOp_H = false;
-                bool arOp_H = false;
-                bool hexOp_H = false;
-
-                // The delay gate compares the last stage change with now plus the delay, so any
-                // past change time passes it; stage control therefore runs on every step unless
-                // the recorded change time lies more than the delay in the future.
-                if (this.lstChangeDTime_C < building.Now.AddMinutes(delayMin))
+                // The delay gate lets stage control run only once delayMin minutes have passed since
+                // the last stage change; until then the units keep their last commands.
+                if (this.lstChangeDTime_C.AddMinutes(delayMin) <= building.Now)
                     controlChillingStage(building, upperLimit, lowerLimit,supplyTempLimitC, out ahpOp_C, out arOp_C, out hexOp_C);
-                if (this.lstChangeDTime_H < building.Now.AddMinutes(delayMin))
+                if (this.lstChangeDTime_H.AddMinutes(delayMin) <= building.Now)
                     controlHeatingStage(building, upperLimit, lowerLimit, supplyTempLimitH, out ahpOp_H, out arOp_H, out hexOp_H);
 
                 // 機器への指令

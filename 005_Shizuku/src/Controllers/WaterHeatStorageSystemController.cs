@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 using BaCSharp;
@@ -368,14 +369,14 @@ namespace Shizuku.Controllers
             strgPID.Initialize(strgPID.SetPoint, strgPID.IsPositiveMode);
         }
 
-        public override void StartService()
+        public override void StartService(Building building, ref Dictionary<uint, int> portList)
         {
             // The loops are reset before base.StartService runs, so any service work started there
             // sees fresh loop state.
             splyPID.Initialize(splyPID.SetPoint, splyPID.IsPositiveMode);
             strgPID.Initialize(strgPID.SetPoint, strgPID.IsPositiveMode);
 
-            base.StartService();
+            base.StartService(building, ref portList);
         }
 
         public override void UpdateManipulatedVariables(Building building)

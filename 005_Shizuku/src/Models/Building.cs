@@ -55,6 +55,31 @@ namespace Shizuku.Models
             OutdoorHumidityRatio = Weather.HumidityRatio(Now);
         }
 
+        /// <summary>
+        /// Energy used now [kW]: every electricity meter (fans, pumps, heat pumps, the chiller's
+        /// auxiliaries and cooling tower) and the absorption chiller's fuel.
+        /// </summary>
+        public double PowerConsumption
+        {
+            get
+            {
+                HeatSourceSystem hss = HeatSourceSystem;
+                double power = hss.HeatStorageSystem.PumpElectricityMeter.InstantaneousValue
+                    + hss.ModuleHeatPumpSystem.ElectricityMeter.InstantaneousValue
+                    + hss.AbsorptionChillerSystem.ElectricityMeter.InstantaneousValue
+                    + hss.AbsorptionChillerSystem.FuelMeter.InstantaneousValue
+                    + hss.AbsorptionChillerSystem.CoolingTower.FanElectricMeter.InstantaneousValue;
+                foreach (WaterFlowNetwork n in new[] { hss.ChilledWaterNetwork, hss.HotWaterNetwork })
+                    power += n.SecondaryPumpElectricMeter.InstantaneousValue + n.PrimaryPumpElectricMeter_AR.InstantaneousValue
+                        + n.PrimaryPumpElectricMeter_AHP.InstantaneousValue + n.PrimaryPumpElectricMeter_HEX.InstantaneousValue;
+                foreach (ImmutableAirHandlingUnit[] floor in AirConditioningSystem.AHUs)
+                    foreach (ImmutableAirHandlingUnit ahu in floor) power += ahu.FanElectricMeter.InstantaneousValue;
+                foreach (ImmutableFanCoilUnit[] floor in AirConditioningSystem.FCUs)
+                    foreach (ImmutableFanCoilUnit fcu in floor) power += fcu.FanElectricMeter.InstantaneousValue;
+                return power;
+            }
+        }
+
         /// <summary>One step: the clock, the outdoor air and the sun, the zones, the occupants, the air side, the plant, the outdoor meters.</summary>
         public void Update()
         {

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO.BACnet;
+using Xunit;
+using Kind = Shizuku.Tests.TestCommunicator.Kind;
+
+namespace Shizuku.Tests
+{
+    /// <summary>
+    /// The emulator started on a July Wednesday, run fast to 10:00, then slowed to ten simulated minutes
+    /// a second for the tests.
+    /// </summary>
+    public sealed class OfficeHours : IDisposable
+    {
+        public readonly Emulator Emulator;
+        public readonly TestCommunicator C;
+        readonly BacnetClient client;
+
+        public OfficeHours() : this(600) { }
+
+        internal OfficeHours(uint rate)
+        {
+            Emulator = new Emulator("start=2026-07-15 rate=7200");
+            C = new TestCommunicator(Emulator.Addresses);
+            client = new BacnetClient(new BacnetIpUdpProtocolTransport(0xBAC0, false), 1000, 3);
+            client.Start();
+            WaitUntil(10);
+            Assert.True(C.Write(199999, Kind.AO, 0, rate));
+        }
+
+        /// <summary>The simulated clock, read from the building device as 003 reads it.</summary>
+        public DateTime Now()
+        {
+            IList<BacnetValue> v;
+            Assert.True(client.ReadPropertyRequest(Emulator.Addresses[100000], new BacnetObjectId(BacnetObjectTypes.OBJECT_DATETIME_VALUE, 0), BacnetPropertyIds.PROP_PRESENT_VALUE, out v));
+            return ((DateTime)v[0].Value).Date + ((DateTime)v[1].Value).TimeOfDay;
+        }
+
+        public void WaitUntil(int hour) { Emulator.Wait(() => Now().Hour >= hour, 60, hour + ":00"); }
+
+        public void Dispose() { Emulator.Dispose(); }
+    }
+
+    public class RunningEmulatorTests : IClassFixture<OfficeHours>
+    {
+        readonly OfficeHours office;
+        readonly TestCommunicator c;
+
+        public RunningEmulatorTests(OfficeHours office)
+        {
+            this.office = office;
+            c = office.C;
+        }
+
+        [Fact]
+        public void ServesEveryDevice()
+        {
+            Assert.Equal(93, office.Emulator.Addresses.Count);
+        }
+
+        [Fact]
+        public void TheBuildingDeviceGivesTheClockAndTheOutdoorAir()
+        {
+            DateTime now = office.Now();
+            Assert.Equal(new DateTime(2026, 7, 15), now.Date);
+            Assert.InRange(now.Hour, 10, 18);
+            Assert.InRange((double)c.Read(100000, Kind.AI, 1), 20, 35);     // outdoor [°C]
+            Assert.InRange((double)c.Read(100000, Kind.AI, 2), 30, 100);    // outdoor [%]
+            Assert.True((double)c.Read(100000, Kind.AI, 43) > 0);            // sun altitude [rad]
+        }
+
+        [Fact]
+        public void AnAHURunsInItsHoursAndAZoneSetpointMovesItsVAV()
+        {
+            const uint AHU = 104201;
+            Assert.Equal(1u, c.Read(AHU, Kind.BI, 88));
+            Assert.True(c.Write(AHU, Kind.AO, 74, 16.0));
+            Emulator.Wait(() => (double)c.Read(AHU, Kind.AO, 89) >= 0.99, 30, "the VAV to open");
+            Assert.True(c.Write(AHU, Kind.AO, 74, 30.0));
+            Emulator.Wait(() => (double)c.Read(AHU, Kind.AO, 89) <= 0.41, 30, "the VAV to close");
+        }
+
+        [Fact]
+        public void AnFCUCoolsInTheCoolingHoursOfItsSchedule()
+        {
+            const uint FCU = 105200;
+            Assert.True(c.Write(FCU, Kind.AO, 21, 16.0));    // the EV hall's current setpoint
+            Emulator.Wait(() => (uint)c.Read(FCU, Kind.BI, 18) == 1, 30, "the EV hall FCU to cool");
+        }
+
+        [Fact]
+        public void TheHeatSourceStagesAUnitOnUnderLoad()
+        {
+            const uint HS = 101000;
+            Emulator.Wait(() => ((uint)c.Read(HS, Kind.BO, 52) == 1 || (uint)c.Read(HS, Kind.BO, 53) == 1)
+                && (double)c.Read(HS, Kind.AI, 35) < 10, 30, "a heat source to run and cool the supply header");
+        }
+
+        [Fact]
+        public void AnOccupantsDeviceListsItsFloorsOccupants()
+        {
+            // Floor 1: 16 zones, 5 desks each.
+            IList<BacnetValue> list;
+            BacnetClient client = new BacnetClient(new BacnetIpUdpProtocolTransport(0xBAC0, false), 1000, 3);
+            client.Start();
+            Assert.True(client.ReadPropertyRequest(office.Emulator.Addresses[107204], new BacnetObjectId(BacnetObjectTypes.OBJECT_DEVICE, 107204), BacnetPropertyIds.PROP_OBJECT_LIST, out list));
+            Assert.Equal(201, list.Count);
+            for (uint i = 1; i <= 80; i += 5)
+                Assert.Equal((int)(i - 1) / 5 + 1, c.Read(107204, Kind.AI, i));   // the desk zone of the occupant present
+            Assert.Equal(0, c.Read(107204, Kind.AI, 81));
+            Assert.Equal(1u, c.Read(107203, Kind.BI, 1));                    // at the desk
+        }
+    }
+
+    public class SystemDeviceTests
+    {
+        [Fact]
+        public void CountsAndReductionRatesMoveOffZeroInOfficeHours()
+        {
+            using (OfficeHours office = new OfficeHours(7200))
+            {
+                TestCommunicator c = office.C;
+                // The heat source shut off: the building warms while the reference keeps cool.
+                Assert.True(c.Write(101000, Kind.AO, 51, 0));
+                office.WaitUntil(14);
+                Assert.True(c.Write(199999, Kind.AO, 0, 60u));
+                Assert.True((uint)c.Read(199999, Kind.AI, 1) > 0);      // staying
+                Assert.True((uint)c.Read(199999, Kind.AI, 2) > 0);      // dissatisfied
+                // Less energy than the reference; the reference keeps everyone satisfied, so the
+                // dissatisfied reduction rate stays 0.
+                Assert.True((double)c.Read(199999, Kind.AI, 5) > 0);    // energy reduction rate
+                Assert.True((double)c.Read(199999, Kind.AI, 8) > 0);    // instantaneous
+                Assert.Equal(0.0, c.Read(199999, Kind.AI, 6));
+            }
+        }
+    }
+}
