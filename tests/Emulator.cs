@@ -15,6 +15,7 @@ namespace Shizuku.Tests
         public readonly StringBuilder Output = new StringBuilder();
         public readonly Dictionary<uint, BacnetAddress> Addresses = new Dictionary<uint, BacnetAddress>();
         readonly Process process;
+        BacnetClient client;
 
         public Emulator(string args, string dir = null)
         {
@@ -35,6 +36,22 @@ namespace Shizuku.Tests
                 Addresses.Add(uint.Parse(c[0]), new BacnetAddress(BacnetAddressTypes.IP, lines[0] + ":" + c[1]));
             }
         }
+
+        /// <summary>The simulated clock, read from the building device as 003 reads it.</summary>
+        public DateTime Now()
+        {
+            if (client == null)
+            {
+                client = new BacnetClient(new BacnetIpUdpProtocolTransport(0xBAC0, false), 1000, 3);
+                client.Start();
+            }
+            IList<BacnetValue> v;
+            if (!client.ReadPropertyRequest(Addresses[100000], new BacnetObjectId(BacnetObjectTypes.OBJECT_DATETIME_VALUE, 0), BacnetPropertyIds.PROP_PRESENT_VALUE, out v))
+                throw new IOException("The building device does not answer");
+            return ((DateTime)v[0].Value).Date + ((DateTime)v[1].Value).TimeOfDay;
+        }
+
+        public void WaitUntil(DateTime time) { Wait(() => Now() >= time, 120, time.ToString()); }
 
         public static void Wait(Func<bool> done, int seconds, string what)
         {

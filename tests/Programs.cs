@@ -49,9 +49,13 @@ namespace Shizuku.Tests
         public static string Install()
         {
             string dir = NewFolder();
-            foreach (string f in Directory.GetFiles(Bin))
+            foreach (string f in Directory.GetFiles(Bin, "*", SearchOption.AllDirectories))
                 if (f.EndsWith(".exe") || f.EndsWith(".dll"))
-                    File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+                {
+                    string copy = Path.Combine(dir, f.Substring(Bin.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(f, copy);
+                }
             return dir;
         }
 

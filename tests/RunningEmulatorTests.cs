@@ -14,7 +14,6 @@ namespace Shizuku.Tests
     {
         public readonly Emulator Emulator;
         public readonly TestCommunicator C;
-        readonly BacnetClient client;
 
         public OfficeHours() : this(600) { }
 
@@ -22,21 +21,9 @@ namespace Shizuku.Tests
         {
             Emulator = new Emulator("start=2026-07-15 rate=7200");
             C = new TestCommunicator(Emulator.Addresses);
-            client = new BacnetClient(new BacnetIpUdpProtocolTransport(0xBAC0, false), 1000, 3);
-            client.Start();
-            WaitUntil(10);
+            Emulator.WaitUntil(new DateTime(2026, 7, 15, 10, 0, 0));
             Assert.True(C.Write(199999, Kind.AO, 0, rate));
         }
-
-        /// <summary>The simulated clock, read from the building device as 003 reads it.</summary>
-        public DateTime Now()
-        {
-            IList<BacnetValue> v;
-            Assert.True(client.ReadPropertyRequest(Emulator.Addresses[100000], new BacnetObjectId(BacnetObjectTypes.OBJECT_DATETIME_VALUE, 0), BacnetPropertyIds.PROP_PRESENT_VALUE, out v));
-            return ((DateTime)v[0].Value).Date + ((DateTime)v[1].Value).TimeOfDay;
-        }
-
-        public void WaitUntil(int hour) { Emulator.Wait(() => Now().Hour >= hour, 60, hour + ":00"); }
 
         public void Dispose() { Emulator.Dispose(); }
     }
@@ -61,7 +48,7 @@ namespace Shizuku.Tests
         [Fact]
         public void TheBuildingDeviceGivesTheClockAndTheOutdoorAir()
         {
-            DateTime now = office.Now();
+            DateTime now = office.Emulator.Now();
             Assert.Equal(new DateTime(2026, 7, 15), now.Date);
             Assert.InRange(now.Hour, 10, 18);
             Assert.InRange((double)c.Read(100000, Kind.AI, 1), 20, 35);     // outdoor [°C]
@@ -122,7 +109,7 @@ namespace Shizuku.Tests
                 TestCommunicator c = office.C;
                 // The heat source shut off: the building warms while the reference keeps cool.
                 Assert.True(c.Write(101000, Kind.AO, 51, 0));
-                office.WaitUntil(14);
+                office.Emulator.WaitUntil(new DateTime(2026, 7, 15, 14, 0, 0));
                 Assert.True(c.Write(199999, Kind.AO, 0, 60u));
                 Assert.True((uint)c.Read(199999, Kind.AI, 1) > 0);      // staying
                 Assert.True((uint)c.Read(199999, Kind.AI, 2) > 0);      // dissatisfied

@@ -347,8 +347,8 @@ namespace ExcelCommunicator
         }
 
         /// <summary>
-        /// Reads the object names of CHARACTERSTRING_VALUE 23 to 42 on device 100000, which are the
-        /// names saveCalendar sets via present value. On failure it returns "Calendar 1" to
+        /// Reads the present values of CHARACTERSTRING_VALUE 23 to 42 on device 100000, which are the
+        /// names saveCalendar sets. On failure it returns "Calendar 1" to
         /// "Calendar 20".
         /// </summary>
         static string[] loadCalendarNames()
@@ -359,7 +359,7 @@ namespace ExcelCommunicator
 
             BacnetPropertyReference[] readproperties = new BacnetPropertyReference[]
             {
-                new BacnetPropertyReference((uint)BacnetPropertyIds.PROP_OBJECT_NAME, ASN1.BACNET_ARRAY_ALL)
+                new BacnetPropertyReference((uint)BacnetPropertyIds.PROP_PRESENT_VALUE, ASN1.BACNET_ARRAY_ALL)
             };
             IList<BacnetReadAccessResult> olist;
             if (bacnet_client.ReadPropertyMultipleRequest(addList[100000], new BacnetReadAccessSpecification[]

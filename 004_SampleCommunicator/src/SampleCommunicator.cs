@@ -6,7 +6,7 @@ using System.IO.BACnet;
 
 namespace SampleCommunicator
 {
-    public class SampleCommunicator : IShizukuBACnetCommunicator
+    public class SampleCommunicator : AbstractShizukuBACnetCommunicator
     {
         const bool ENABLE_PMV_CONTROL = true;
 
@@ -27,10 +27,14 @@ namespace SampleCommunicator
         }
 
         /* 面倒なので初期化処理は何も書かない */
-        public void Communicate(Dictionary<uint, BacnetAddress> addList, DateTime dtNow) 
+        public override void Communicate(DateTime dtNow) 
         {
             // 全サーモのPMV制御
-            pmvControl(addList, dtNow);
+            pmvControl(BacnetAddressList, dtNow);
+        }
+
+        public override void EndCommunication(DateTime dtNow)
+        {
         }
 
         private void pmvControl(Dictionary<uint, BacnetAddress> addList, DateTime dtNow)
@@ -83,8 +87,8 @@ namespace SampleCommunicator
                         double pmv = calculateTemperature((double)share[th].values[0].value[0].Value, (double)share[6 + th].values[0].value[0].Value);
 
                         // 020目標温度書き込み
-                        var present = new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_VALUE, (uint)(th + 74));
-                        // Analog value 74+th receives the result, so th=0 writes instance 74 and
+                        var present = new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)(th + 74));
+                        // Analog output 74+th receives the result, so th=0 writes instance 74 and
                         // th=5 writes instance 79.
                         IList<BacnetValue> presentValues = new List<BacnetValue>();
                         presentValues.Add(new BacnetValue(pmv));

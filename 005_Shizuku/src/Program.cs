@@ -75,6 +75,8 @@ namespace Shizuku
             systemController.Initialize(building);
             buildingController.Initialize(building);
             referenceController.Initialize(reference);
+            // The devices hold the building's present readings from the first request on.
+            buildingController.UpdateMeasuredVariables(building);
             Dictionary<uint, int> portList = new Dictionary<uint, int>();
             systemController.StartService(building, ref portList);
             buildingController.StartService(building, ref portList);

@@ -47,7 +47,9 @@ namespace System.IO.BACnet
         Socket bind(int p, bool reuse)
         {
             Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            if (reuse) s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            // Set either way: Mono turns address reuse on by default, and a private socket that shared
+            // its port with another would miss its replies.
+            s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, reuse);
             s.Bind(new IPEndPoint(local, p));
             return s;
         }
