@@ -5,7 +5,10 @@ cd "$(dirname "$0")"
 dotnet build Shizuku.sln -c Release -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
-mono "$runner" tests/bin/Shizuku.Tests.dll -parallel none -noshadow "$@" | tee bin/test-output.txt
+# The client's forms need a display: without one, the tests run on a virtual one (Xvfb).
+display=()
+[ -n "${DISPLAY:-}" ] || display=(xvfb-run -a -s "-screen 0 1600x1000x24")
+"${display[@]}" mono "$runner" tests/bin/Shizuku.Tests.dll -parallel none -noshadow "$@" | tee bin/test-output.txt
 status=${PIPESTATUS[0]}
 set -e
 # The plain closing line: "N passed, N failed".

@@ -336,7 +336,7 @@ namespace ShizukuClient.Panels
                 if (t.Type == BacnetObjectTypes.OBJECT_ANALOG_INPUT ||
                     t.Type == BacnetObjectTypes.OBJECT_ANALOG_OUTPUT)
                     objListLst.Add(new BacnetReadAccessSpecification(
-                            new BacnetObjectId(t.type, (uint)(i - 1)), prt));
+                            new BacnetObjectId(t.type, t.Instance), prt));
 
                 // A batch is sent once it holds 21 specifications or at the last list entry. A
                 // batch that fails is dropped, but the list is cleared either way.
