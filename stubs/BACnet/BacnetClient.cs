@@ -130,8 +130,6 @@ namespace System.IO.BACnet
             Retries = retries;
         }
 
-        public BacnetIpUdpProtocolTransport Transport { get { return transport; } }
-
         public void Start()
         {
             transport.MessageReceived += onMessage;

@@ -123,7 +123,6 @@ namespace Shizuku.Models
         public WaterCoil CoolingCoil { get; private set; }
         public WaterCoil HeatingCoil { get; private set; }
         public ImmutableAccumulator FanElectricMeter { get { return fanMeter; } }
-        public double SupplyAirTemperature { get; private set; } = 24;
 
         /// <summary>The flow each VAV asks for at its opening [m³/s].</summary>
         public double[] VAVSetPointFlowRates
@@ -190,7 +189,6 @@ namespace Shizuku.Models
                 w = Math.Max(w, Math.Min(w + HUMIDIFIER_CAPACITY / airFlow, Psychrometrics.HumidityRatio(t, HUMIDIFIER_LIMIT)));
             double fanPower = IsOperating ? FAN_POWER * SupplyFan.DesignFlowRate * Math.Pow(SupplyFan.RotationRatio, 3) : 0;
             if (airFlow > 0) t += fanPower / (airFlow * Psychrometrics.AIR_SPECIFIC_HEAT);
-            SupplyAirTemperature = t;
 
             double openings = 0;
             foreach (double o in VAVNetwork.openings) openings += o;
