@@ -26,11 +26,17 @@ namespace Shizuku.Tests
             c = new TestCommunicator(emulator.Addresses);
         }
 
-        /// <summary>Runs ExcelCommunicator on the command file laid beside it; every write must succeed.</summary>
+        /// <summary>Runs ExcelCommunicator of 'dir' on the command file it lays beside it, and gives what it printed.</summary>
+        internal static string RunExcel(string dir, string command)
+        {
+            File.WriteAllText(Path.Combine(dir, "excelCommand.csv"), command);
+            return Programs.Run(Path.Combine(dir, "ExcelCommunicator.exe"), dir);
+        }
+
+        /// <summary>Runs ExcelCommunicator on 'command'; every write must succeed.</summary>
         string excel(StringBuilder command)
         {
-            File.WriteAllText(Path.Combine(emulator.Dir, "excelCommand.csv"), command.ToString());
-            string output = Programs.Run(Path.Combine(emulator.Dir, "ExcelCommunicator.exe"), emulator.Dir);
+            string output = RunExcel(emulator.Dir, command.ToString());
             Assert.DoesNotContain("Failed", output);
             Assert.DoesNotContain("Exception", output);
             return output;
@@ -130,12 +136,10 @@ namespace Shizuku.Tests
                         sb.Append("," + (i == 0 && (d.DayOfYear <= 3 || d.Month == 8) ? "\"*\"" : ""));
                     sb.Append("\n");
                 }
-                File.WriteAllText(Path.Combine(emulator.Dir, "excelCommand.csv"), sb.ToString());
-                string output = Programs.Run(Path.Combine(emulator.Dir, "ExcelCommunicator.exe"), emulator.Dir);
+                string output = CommandFileTests.RunExcel(emulator.Dir, sb.ToString());
                 Assert.Equal(40, output.Split('\n').Count(l => l.Contains("Success")));
 
-                File.WriteAllText(Path.Combine(emulator.Dir, "excelCommand.csv"), "CalendarDays\n");
-                string[] days = Programs.Run(Path.Combine(emulator.Dir, "ExcelCommunicator.exe"), emulator.Dir).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] days = CommandFileTests.RunExcel(emulator.Dir, "CalendarDays\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 Assert.Equal(20, days.Length);
                 string[] first = days[0].Trim().Split(',');
                 Assert.Equal("0", first[0]);
@@ -143,8 +147,7 @@ namespace Shizuku.Tests
                     Assert.Equal(d <= 3 || new DateTime(2019, 1, 1).AddDays(d - 1).Month == 8 ? "true" : "false", first[d]);
                 Assert.DoesNotContain("false", days[1]);
 
-                File.WriteAllText(Path.Combine(emulator.Dir, "excelCommand.csv"), "CalendarNames\n");
-                string[] names = Programs.Run(Path.Combine(emulator.Dir, "ExcelCommunicator.exe"), emulator.Dir).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] names = CommandFileTests.RunExcel(emulator.Dir, "CalendarNames\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 Assert.Equal(Enumerable.Range(1, 20).Select(i => "Holidays " + i), names.Select(n => n.Trim()));
             }
         }

@@ -28,6 +28,14 @@ namespace BaCSharp
         /// <summary>A write of the present value from the network; inputs refuse it.</summary>
         protected virtual bool WritePresentValue(BacnetValue value, uint priority) { return false; }
 
+        /// <summary>The value in the highest-priority slot in use (the lowest number) of a priority array; null when none is.</summary>
+        protected static object HighestPriority(object[] priorityArray)
+        {
+            foreach (object v in priorityArray)
+                if (v != null) return v;
+            return null;
+        }
+
         internal virtual bool ReadProperty(BacnetPropertyIds propertyId, out IList<BacnetValue> values)
         {
             values = null;
@@ -157,9 +165,8 @@ namespace BaCSharp
         {
             get
             {
-                foreach (object v in priorityArray)
-                    if (v != null) return (T)v;
-                return m_PROP_RELINQUISH_DEFAULT;
+                object v = HighestPriority(priorityArray);
+                return v == null ? m_PROP_RELINQUISH_DEFAULT : (T)v;
             }
         }
 
@@ -210,9 +217,8 @@ namespace BaCSharp
         {
             get
             {
-                foreach (object v in priorityArray)
-                    if (v != null) return (uint)v;
-                return relinquishDefault;
+                object v = HighestPriority(priorityArray);
+                return v == null ? relinquishDefault : (uint)v;
             }
         }
 
