@@ -88,9 +88,9 @@ namespace Shizuku.Tests
             return value;
         }
 
-        public bool Write(uint device, Kind kind, uint instance, object value)
+        public bool Write(uint device, Kind kind, uint instance, object value, uint priority = 7)
         {
-            return writePropertyRequest(device, new bacnetObjectID((bacnetObjectType)kind, instance), value, 7);
+            return writePropertyRequest(device, new bacnetObjectID((bacnetObjectType)kind, instance), value, priority);
         }
     }
 }

@@ -10,19 +10,19 @@ namespace Shizuku.Tests
     /// The emulator started on a July Wednesday, run fast to 10:00, then slowed to ten simulated minutes
     /// a second for the tests.
     /// </summary>
-    public sealed class OfficeHours : IDisposable
+    public class OfficeHours : IDisposable
     {
         public readonly Emulator Emulator;
         public readonly TestCommunicator C;
 
         public OfficeHours() : this(600) { }
 
-        internal OfficeHours(uint rate)
+        internal OfficeHours(uint rate, uint priority = 7)
         {
             Emulator = new Emulator("start=2026-07-15 rate=7200");
             C = new TestCommunicator(Emulator.Addresses);
             Emulator.WaitUntil(new DateTime(2026, 7, 15, 10, 0, 0));
-            Assert.True(C.Write(199999, Kind.AO, 0, rate));
+            Assert.True(C.Write(199999, Kind.AO, 0, rate, priority));
         }
 
         public void Dispose() { Emulator.Dispose(); }

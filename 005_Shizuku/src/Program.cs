@@ -75,8 +75,10 @@ namespace Shizuku
             systemController.Initialize(building);
             buildingController.Initialize(building);
             referenceController.Initialize(reference);
-            // The devices hold the building's present readings from the first request on.
+            // The controllers start from their buildings' present readings, and the devices hold
+            // them from the first request on.
             buildingController.UpdateMeasuredVariables(building);
+            referenceController.UpdateMeasuredVariables(reference);
             Dictionary<uint, int> portList = new Dictionary<uint, int>();
             systemController.StartService(building, ref portList);
             buildingController.StartService(building, ref portList);

@@ -54,16 +54,20 @@ namespace ShizukuClient
             lbl_drrValue_cv.UseCompatibleTextRendering =
             lbl_drrTxt_cv.UseCompatibleTextRendering   = true;
             // Families[0] is the only family loaded from the embedded font, so every label uses
-            // it.
-            lbl_e2r2.Font = new Font(pfc.Families[0], 60, FontStyle.Underline);
-            lbl_errTxt.Font = new Font(pfc.Families[0], 18);
-            lbl_errValue.Font = new Font(pfc.Families[0], 18);
-            lbl_errTxt_cv.Font = new Font(pfc.Families[0], 18);
-            lbl_errValue_cv.Font = new Font(pfc.Families[0], 18);
-            lbl_drrTxt.Font = new Font(pfc.Families[0], 18);
-            lbl_drrValue.Font = new Font(pfc.Families[0], 18);
-            lbl_drrTxt_cv.Font = new Font(pfc.Families[0], 18);
-            lbl_drrValue_cv.Font = new Font(pfc.Families[0], 18);
+            // it. Mono's libgdiplus can neither make nor measure a font of a private family; there
+            // the installed family of the same name (fonts-dseg) stands in.
+            FontFamily family = pfc.Families[0];
+            try { using (Font font = new Font(family, 18)) font.GetHeight(); }
+            catch (ArgumentException) { family = new FontFamily(family.Name); }
+            lbl_e2r2.Font = new Font(family, 60, FontStyle.Underline);
+            lbl_errTxt.Font = new Font(family, 18);
+            lbl_errValue.Font = new Font(family, 18);
+            lbl_errTxt_cv.Font = new Font(family, 18);
+            lbl_errValue_cv.Font = new Font(family, 18);
+            lbl_drrTxt.Font = new Font(family, 18);
+            lbl_drrValue.Font = new Font(family, 18);
+            lbl_drrTxt_cv.Font = new Font(family, 18);
+            lbl_drrValue_cv.Font = new Font(family, 18);
 
             // form width adjustment
             this.Width  = Math.Max(Math.Max(lbl_e2r2.Width, lbl_errTxt.Width + lbl_errValue.Width + lbl_errTxt_cv.Width + lbl_errValue_cv.Width), lbl_drrTxt.Width + lbl_drrValue.Width + lbl_drrTxt_cv.Width + lbl_drrValue_cv.Width);

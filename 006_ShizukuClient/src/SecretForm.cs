@@ -51,7 +51,8 @@ namespace ShizukuClient
             client.Retries = 0;
             client.Timeout = 5000;
             client.Start();
-            updateOccInfo();
+            // Polling starts once the form has a window handle, which its Invoke calls need.
+            Shown += (sender, e) => updateOccInfo();
         }
 
         private void trackBar_Scroll(object sender, EventArgs e)
