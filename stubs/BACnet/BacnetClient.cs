@@ -102,7 +102,7 @@ namespace System.IO.BACnet
         const byte PDU_CONFIRMED = 0x00, PDU_UNCONFIRMED = 0x10, PDU_SIMPLE_ACK = 0x20, PDU_COMPLEX_ACK = 0x30, PDU_ERROR = 0x50, PDU_REJECT = 0x60;
         const byte SERVICE_I_AM = 0, SERVICE_WHO_IS = 8;
         const uint MAX_APDU = 1476;
-        const int I_AM_DELAY_MIN = 200, I_AM_DELAY_SPREAD = 300;   // [ms]
+        const int I_AM_DELAY_MIN = 500, I_AM_DELAY_SPREAD = 500;   // [ms]
 
         class Pending
         {
@@ -365,7 +365,8 @@ namespace System.IO.BACnet
             ASN1.bacapp_encode_application_data(b, new BacnetValue(MAX_APDU));
             ASN1.bacapp_encode_application_data(b, new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_ENUMERATED, (uint)BacnetSegmentations.SEGMENTATION_NONE));
             ASN1.bacapp_encode_application_data(b, new BacnetValue(0u));
-            // Devices spread their answers to a broadcast over a moment rather than all answering at once.
+            // Devices spread their answers to a broadcast over a moment rather than all answering at once,
+            // and answer late enough for a window that asked while it was still opening to take them.
             byte[] iAm = finish(b);
             Task.Delay(I_AM_DELAY_MIN + new Random((int)device.DeviceId).Next(I_AM_DELAY_SPREAD)).ContinueWith(t => transport.Send(iAm, from));
         }
