@@ -1,12 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO.BACnet;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ShizukuClient;
-using ShizukuClient.Panels;
 using Xunit;
 using Kind = Shizuku.Tests.TestCommunicator.Kind;
 
@@ -183,14 +181,8 @@ namespace Shizuku.Tests
         [Fact]
         public void TheFourSeasonsEditorShowsTheSetpointsWithTheirCalendarsAndWritesThem()
         {
-            BacnetClient client = new BacnetClient(new BacnetIpUdpProtocolTransport(0xBAC0, false), 1000, 3);
-            client.Start();
-            Func<int, string> calendarName = n =>
-            {
-                IList<BacnetValue> v;
-                Assert.True(client.ReadPropertyRequest(emulator.Addresses[100000], new BacnetObjectId(BacnetObjectTypes.OBJECT_CHARACTERSTRING_VALUE, 22 + (uint)n), BacnetPropertyIds.PROP_PRESENT_VALUE, out v));
-                return (string)v[0].Value;
-            };
+            Func<int, string> calendarName = n => (string)emulator.Read(100000,
+                new BacnetObjectId(BacnetObjectTypes.OBJECT_CHARACTERSTRING_VALUE, 22 + (uint)n), BacnetPropertyIds.PROP_PRESENT_VALUE)[0].Value;
             runClient(accepted, press("4 Seasons", AHU, "20, 21, 22, 23, 0, 1, 2, 3"), () =>
             {
                 AnalogOutputEditor4Seasons editor = open<AnalogOutputEditor4Seasons>();

@@ -37,8 +37,8 @@ namespace Shizuku.Tests
             }
         }
 
-        /// <summary>The simulated clock, read from the building device as 003 reads it.</summary>
-        public DateTime Now()
+        /// <summary>A property of one of the device's objects, read with a client of the tests' own.</summary>
+        public IList<BacnetValue> Read(uint device, BacnetObjectId objectId, BacnetPropertyIds property)
         {
             if (client == null)
             {
@@ -46,8 +46,15 @@ namespace Shizuku.Tests
                 client.Start();
             }
             IList<BacnetValue> v;
-            if (!client.ReadPropertyRequest(Addresses[100000], new BacnetObjectId(BacnetObjectTypes.OBJECT_DATETIME_VALUE, 0), BacnetPropertyIds.PROP_PRESENT_VALUE, out v))
-                throw new IOException("The building device does not answer");
+            if (!client.ReadPropertyRequest(Addresses[device], objectId, property, out v))
+                throw new IOException("Device " + device + " does not answer");
+            return v;
+        }
+
+        /// <summary>The simulated clock, read from the building device as 003 reads it.</summary>
+        public DateTime Now()
+        {
+            IList<BacnetValue> v = Read(100000, new BacnetObjectId(BacnetObjectTypes.OBJECT_DATETIME_VALUE, 0), BacnetPropertyIds.PROP_PRESENT_VALUE);
             return ((DateTime)v[0].Value).Date + ((DateTime)v[1].Value).TimeOfDay;
         }
 

@@ -87,10 +87,7 @@ namespace Shizuku.Tests
         public void AnOccupantsDeviceListsItsFloorsOccupants()
         {
             // Floor 1: 16 zones, 5 desks each.
-            IList<BacnetValue> list;
-            BacnetClient client = new BacnetClient(new BacnetIpUdpProtocolTransport(0xBAC0, false), 1000, 3);
-            client.Start();
-            Assert.True(client.ReadPropertyRequest(office.Emulator.Addresses[107204], new BacnetObjectId(BacnetObjectTypes.OBJECT_DEVICE, 107204), BacnetPropertyIds.PROP_OBJECT_LIST, out list));
+            IList<BacnetValue> list = office.Emulator.Read(107204, new BacnetObjectId(BacnetObjectTypes.OBJECT_DEVICE, 107204), BacnetPropertyIds.PROP_OBJECT_LIST);
             Assert.Equal(201, list.Count);
             for (uint i = 1; i <= 80; i += 5)
                 Assert.Equal((int)(i - 1) / 5 + 1, c.Read(107204, Kind.AI, i));   // the desk zone of the occupant present
