@@ -127,7 +127,7 @@ namespace Shizuku.Tests
         {
             using (Emulator emulator = new Emulator("start=2026-07-15 rate=60"))
             {
-                // Calendar 1: January 1-3 and all of August; calendar 2: nothing marked, which is saved as every date.
+                // Calendar 1: January 1-3 and all of August; calendar 2: nothing marked, so no day at all.
                 StringBuilder sb = new StringBuilder("SaveCalendar\n\n\n\n");
                 for (int i = 0; i < 20; i++)
                 {
@@ -145,7 +145,7 @@ namespace Shizuku.Tests
                 Assert.Equal("0", first[0]);
                 for (int d = 1; d <= 365; d++)
                     Assert.Equal(d <= 3 || new DateTime(2019, 1, 1).AddDays(d - 1).Month == 8 ? "true" : "false", first[d]);
-                Assert.DoesNotContain("false", days[1]);
+                Assert.DoesNotContain("true", days[1]);
 
                 string[] names = CommandFileTests.RunExcel(emulator.Dir, "CalendarNames\n").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 Assert.Equal(Enumerable.Range(1, 20).Select(i => "Holidays " + i), names.Select(n => n.Trim()));

@@ -230,9 +230,8 @@ namespace ExcelCommunicator
                         for (int n = 0; n < tempEntries.Count; n++)
                             entry.Entries.Add(tempEntries[n]);
                 }
-                // When no day in the year is marked, a single fully wildcarded date is written in
-                // place of an empty list.
-                if (entry.Entries.Count == 0) entry.Entries.Add(new BacnetDate(255, 255, 255, 255));
+                // When no day in the year is marked, the date list is written empty, so the calendar
+                // matches no day.
 
                 Console.Write("Write Calendar " + (i + 1) + "... ");
                 // Calendar i goes to CALENDAR object i + 3 and replaces its whole date list.
