@@ -68,6 +68,19 @@ namespace Shizuku.Tests
         }
 
         [Fact]
+        public void LoadResetFollowsAFullyOpenVAVThoughTheLastIsAtItsMinimum()
+        {
+            // The first VAV held fully open and the others at their minimum: the AHU needs colder air,
+            // so the cooling setpoint falls by load reset to its floor of 8 °C and stays there.
+            const uint AHU = 104301;
+            Assert.True(c.Write(AHU, Kind.AO, 89, 1.0));
+            for (uint vav = 90; vav <= 94; vav++) Assert.True(c.Write(AHU, Kind.AO, vav, 0.4));
+            Emulator.Wait(() => (double)c.Read(AHU, Kind.AO, 85) <= 8, 30, "the supply setpoint to fall to 8 °C");
+            office.Emulator.WaitUntil(office.Emulator.Now().AddMinutes(11));
+            Assert.Equal(8.0, c.Read(AHU, Kind.AO, 85));
+        }
+
+        [Fact]
         public void AnFCUCoolsInTheCoolingHoursOfItsSchedule()
         {
             const uint FCU = 105200;
@@ -81,6 +94,24 @@ namespace Shizuku.Tests
             const uint HS = 101000;
             Emulator.Wait(() => ((uint)c.Read(HS, Kind.BO, 52) == 1 || (uint)c.Read(HS, Kind.BO, 53) == 1)
                 && (double)c.Read(HS, Kind.AI, 35) < 10, 30, "a heat source to run and cool the supply header");
+        }
+
+        [Fact]
+        public void TheHeatPumpsSwitchNoSoonerThanTheStageChangeDelay()
+        {
+            // Over a simulated hour, the heat pumps (stage 3) go on or off at most once per 20-minute
+            // delay, less the polling's lag.
+            const uint HS = 101000;
+            DateTime end = office.Emulator.Now().AddHours(1), changed = DateTime.MinValue;
+            uint state = (uint)c.Read(HS, Kind.BO, 52);
+            for (DateTime now = office.Emulator.Now(); now < end; now = office.Emulator.Now())
+            {
+                uint s = (uint)c.Read(HS, Kind.BO, 52);
+                if (s == state) continue;
+                Assert.True(now - changed >= TimeSpan.FromMinutes(15), "The heat pumps switched at " + changed + " and again at " + now);
+                state = s;
+                changed = now;
+            }
         }
 
         [Fact]
