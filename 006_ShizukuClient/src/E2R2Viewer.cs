@@ -37,11 +37,12 @@ namespace ShizukuClient
             // font loading
             byte[] font_data = ShizukuClient.Properties.Resources.digital_7;
             // The memory font needs unmanaged memory, so the resource bytes are copied into a
-            // CoTaskMem block first.
+            // CoTaskMem block first. The block must outlive the fonts made from it, so it is freed
+            // with the form.
             IntPtr data = Marshal.AllocCoTaskMem(font_data.Length);
             Marshal.Copy(font_data, 0, data, font_data.Length);
             pfc.AddMemoryFont(data, font_data.Length);
-            Marshal.FreeCoTaskMem(data);
+            Disposed += (sender, e) => { pfc.Dispose(); Marshal.FreeCoTaskMem(data); };
 
             // LED font setup
             lbl_e2r2.UseCompatibleTextRendering     =
@@ -91,9 +92,10 @@ namespace ShizukuClient
 
             CancellationTokenSource ctSource = new CancellationTokenSource();
             // Either closing this viewer or the main form's connection loss stops the loop at its
-            // next pass.
-            this.Disposed        += (object sender, EventArgs e) => { ctSource.Cancel(); };
-            mForm.ConnectionClosedEvent += (object sender, EventArgs e) => { ctSource.Cancel(); };
+            // next pass. A closed viewer no longer listens to the main form.
+            EventHandler connectionClosed = (object sender, EventArgs e) => { ctSource.Cancel(); };
+            this.Disposed        += (object sender, EventArgs e) => { ctSource.Cancel(); mForm.ConnectionClosedEvent -= connectionClosed; };
+            mForm.ConnectionClosedEvent += connectionClosed;
 
             try
             {
@@ -135,7 +137,9 @@ namespace ShizukuClient
                             {
                                 // Scales by 10000 and drops the sign, for example 0.012345 becomes
                                 // 123.45 and shows as "0123.45".
-                                double val = 10000 * Math.Abs(e2r2);
+                                // Rounded to the two decimals shown first, so that a fraction
+                                // such as .999 carries into the whole part.
+                                double val = Math.Round(10000 * Math.Abs(e2r2), 2);
                                 string format = ((int)val).ToString("0000");
                                 // TrimStart removes the leading zero of the fraction text, so 0.45
                                 // is appended as ".45".
@@ -183,9 +187,8 @@ namespace ShizukuClient
                         }
                         else
                         {
-                            // Raised on every failed read with no null check, so it throws when
-                            // nobody has subscribed; the catch below then ends polling.
-                            ConnectionClosedEvent(this, EventArgs.Empty);
+                            // Raised on every failed read; polling goes on.
+                            if (ConnectionClosedEvent != null) ConnectionClosedEvent(this, EventArgs.Empty);
                         }
                         // Sleep follows each read, so one cycle takes about one second plus the
                         // read time.
@@ -194,6 +197,7 @@ namespace ShizukuClient
                 },ctSource.Token);
             }
             catch { }
+            client.Dispose();
         }
 
         /// <summary>

@@ -58,6 +58,8 @@ namespace ShizukuClient {
             // listening when the replies come in.
             Comm.Start();    // go
             Comm.WhoIs();
+            // Once the dialog is closed, no answer is taken any more.
+            FormClosed += (sender, e) => Comm.Dispose();
         }
 
         private void btnCancel_Click(object sender, EventArgs e) {
@@ -162,7 +164,8 @@ namespace ShizukuClient {
             // Results come back in the order of the specifications, so index 0 is the date-time, 1
             // is temperature and 2 is humidity.
             if (client.ReadPropertyMultipleRequest(bacAddress, bacnetReadAccessSpecifications, out result)) {
-                currentDTime = (DateTime)result[0].values[0].value[0].Value;
+                // The present value is a date and a time of day, as in LoadDateTime.
+                currentDTime = ((DateTime)result[0].values[0].value[0].Value).Date + ((DateTime)result[0].values[0].value[1].Value).TimeOfDay;
 
                 temperature = (double)result[1].values[0].value[0].Value;
                 rHumidity = (double)result[2].values[0].value[0].Value;

@@ -42,7 +42,9 @@ namespace ShizukuClient
             // throws.
             if (ctrlSpd) trackBar.Value = (int)Math.Floor(accRate / 60d);
             else trackBar.Value = trackBar.Maximum;
-            if (trackBar.Value == trackBar.Maximum) lbl_rate.Text = "Max Speed";
+            // Position 0 stands for a rate of 1, as in trackBar_Scroll.
+            if (trackBar.Value == trackBar.Minimum) lbl_rate.Text = "1";
+            else if (trackBar.Value == trackBar.Maximum) lbl_rate.Text = "Max Speed";
             else lbl_rate.Text = (trackBar.Value * 60).ToString("F0");
 
             // 0xBAC0 is the standard BACnet/IP UDP port, 47808. Each read can block the polling
@@ -69,6 +71,13 @@ namespace ShizukuClient
         private async void updateOccInfo()
         {
             CancellationTokenSource ctSource = new CancellationTokenSource();
+            // Closing the form ends the loop at its next pass and releases the client.
+            this.Disposed += (sender, e) =>
+            {
+                if (ctSource != null)
+                    ctSource.Cancel();
+                client.Dispose();
+            };
             try
             {
                 await Task.Factory.StartNew(() =>
@@ -106,12 +115,6 @@ namespace ShizukuClient
                         Thread.Sleep(1000);
                     }
                 }, ctSource.Token);
-
-                this.Disposed += (sender, e) =>
-                {
-                    if (ctSource != null)
-                        ctSource.Cancel();
-                };
             }
             catch
             {

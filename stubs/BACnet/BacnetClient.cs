@@ -22,7 +22,7 @@ namespace System.IO.BACnet
         readonly int port;
         readonly bool exclusive;
         readonly IPAddress local;
-        Socket unicast;
+        Socket shared, unicast;
 
         /// <summary>The port of the private socket (the given port when exclusive), known after Start.</summary>
         public int LocalPort { get; private set; }
@@ -38,7 +38,7 @@ namespace System.IO.BACnet
 
         public void Start()
         {
-            if (!exclusive) listen(bind(port, true));
+            if (!exclusive) listen(shared = bind(port, true));
             unicast = bind(exclusive ? port : 0, false);
             unicast.EnableBroadcast = true;
             LocalPort = ((IPEndPoint)unicast.LocalEndPoint).Port;
@@ -84,6 +84,13 @@ namespace System.IO.BACnet
         }
 
         internal void SendBroadcast(byte[] message) { Send(message, new IPEndPoint(BroadcastAddress, port)); }
+
+        /// <summary>Closes the sockets; their receiving threads end.</summary>
+        public void Dispose()
+        {
+            if (shared != null) shared.Close();
+            if (unicast != null) unicast.Close();
+        }
     }
 
     /// <summary>A device that a BacnetClient serves: it answers reads and writes of its objects.</summary>
@@ -135,6 +142,8 @@ namespace System.IO.BACnet
             transport.MessageReceived += onMessage;
             transport.Start();
         }
+
+        public void Dispose() { transport.Dispose(); }
 
         /// <summary>Answers Who-Is, reads and writes for this device from now on.</summary>
         public void Serve(IBacnetDevice device) { this.device = device; }

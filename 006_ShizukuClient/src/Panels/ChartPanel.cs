@@ -212,6 +212,11 @@ namespace ShizukuClient.Panels
             if (chartNumber == 0) cht = chart1;
             else if (chartNumber == 1) cht = chart2;
             else cht = chart3;
+            // Disposing the panel ends the loop at its next pass.
+            this.Disposed += (object sender, EventArgs e) =>
+            {
+                if (cts != null) cts.Cancel();
+            };
 
             await Task.Factory.StartNew(() =>
             {
@@ -219,6 +224,7 @@ namespace ShizukuClient.Panels
                 while (true)
                 {//reload_millSec間隔で更新
                     Thread.Sleep(reload_millSec);
+                    if (cts.IsCancellationRequested) return;
                     // The BACnet reads and the DataTable edits run on the UI thread, so a reading
                     // that gets no reply holds the UI for up to the client timeout. The background
                     // thread only sleeps.
@@ -297,11 +303,6 @@ namespace ShizukuClient.Panels
                     }));
                 }
             }, cts.Token);
-
-            this.Disposed += (object sender, EventArgs e) =>
-            {
-                if (cts != null) cts.Cancel();
-            };
         }
         #endregion
 

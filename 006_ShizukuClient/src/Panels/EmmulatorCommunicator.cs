@@ -58,8 +58,10 @@ namespace ShizukuClient.Panels
             client.Start();
 
             CancellationTokenSource ctSource = new CancellationTokenSource();
-            this.Disposed += (object sender, EventArgs e) => { ctSource.Cancel(); };
-            mForm.ConnectionClosedEvent += (object sender, EventArgs e) => { ctSource.Cancel(); };
+            // A disposed communicator no longer listens to the main form.
+            EventHandler connectionClosed = (object sender, EventArgs e) => { ctSource.Cancel(); };
+            this.Disposed += (object sender, EventArgs e) => { ctSource.Cancel(); mForm.ConnectionClosedEvent -= connectionClosed; };
+            mForm.ConnectionClosedEvent += connectionClosed;
 
             // Runs on the calling thread before polling starts, so subclasses can set up controls
             // there.

@@ -74,7 +74,10 @@ namespace ShizukuClient.Panels
                         else
                             trackBar.Value = trackBar.Maximum;
 
-                        if (trackBar.Value == trackBar.Maximum)
+                        // Tick 0 stands for a rate of 1, as in trackBar_Scroll.
+                        if (trackBar.Value == trackBar.Minimum)
+                            lbl_rate.Text = "1";
+                        else if (trackBar.Value == trackBar.Maximum)
                             lbl_rate.Text = "Max Speed";
                         else
                             lbl_rate.Text = (trackBar.Value * 60).ToString("F0");
