@@ -102,8 +102,8 @@ namespace RemoteCommunicator
             {
                 try
                 {
-                    // Any DLL that fails to load or yields a failing type is skipped silently.
-                    // Communicators found earlier in that file are kept.
+                    // Any DLL that fails to load or yields a failing type is skipped with a
+                    // warning. Communicators found earlier in that file are kept.
                     var asm = Assembly.LoadFrom(f);
                     foreach (Type t in asm.GetTypes())
                     {
@@ -114,9 +114,9 @@ namespace RemoteCommunicator
                             retList.Add((AbstractShizukuBACnetCommunicator)asm.CreateInstance(t.FullName));
                     }
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    Console.WriteLine("Warning : Can't load \"" + Path.GetFileName(f) + "\" (" + e.Message + ").");
                 }
             }
 
