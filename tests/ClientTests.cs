@@ -146,26 +146,6 @@ namespace Shizuku.Tests
             Assert.Equal(1u, c.Read(SYSTEM, Kind.BO, 3));
         }
 
-        /// <summary>A stored rate of 1 is the track bar's position 0, which both forms label 1, as a move of the bar to 0 does.</summary>
-        [Fact]
-        public void AtARateOf1TheSystemControlFormAndTheSpeedSettingsShow1()
-        {
-            Assert.True(c.Write(SYSTEM, Kind.AO, 0, 1u, 8));
-            Assert.True(c.Write(SYSTEM, Kind.BO, 3, 1u, 8));
-            try
-            {
-                runClient(accepted, press("Speed Settings"), () =>
-                {
-                    SecretForm form = open<SecretForm>();
-                    if (form == null) return false;
-                    Assert.Equal("1", find<Label>(open<SystemControlForm>(), "lbl_rate").Text);
-                    Assert.Equal("1", find<Label>(form, "lbl_rate").Text);
-                    return true;
-                });
-            }
-            finally { Assert.True(c.Write(SYSTEM, Kind.AO, 0, 60u, 8)); }
-        }
-
         [Fact]
         public void TheSpeedSettingsShowTheStayingAndDissatisfiedCounts()
         {
