@@ -257,7 +257,7 @@ namespace Shizuku.Controllers
         void makeDeviceObject()
         {
             // This is true for even AHU indices and decides which heating defaults are used below.
-            bool isfloor2n4 = AHUNumber % 2 == 0;
+            bool isEvenAHUIndex = AHUNumber % 2 == 0;
 
             // Create AHU controller
             string nameAndDescription = "Controller of AHU" + (FloorNumber + 1) + "-" + (AHUNumber + 1) + " (" + (FloorNumber + 1) + "F ";
@@ -288,7 +288,7 @@ namespace Shizuku.Controllers
                 // Only the time of day is used when matching entries, so the date here has no
                 // effect.
                 sch.AddSchedule(d, new System.DateTime(1999, 1, 1, 0, 0, 0), 0);
-                if (isfloor2n4)
+                if (isEvenAHUIndex)
                     sch.AddSchedule(d, new System.DateTime(1999, 1, 1, 8, 0, 0), 3);
                 else
                     sch.AddSchedule(d, new System.DateTime(1999, 1, 1, 8, 0, 0), 3);
@@ -341,7 +341,7 @@ namespace Shizuku.Controllers
             double heatingSP; // Setpoint of supply air temperature at heating
             // Even-numbered AHUs default to a 28.5 ℃ heating supply setpoint. The others default
             // to 22.5 ℃.
-            if (isfloor2n4)
+            if (isEvenAHUIndex)
                 heatingSP = 28.5;
             else
                 heatingSP = 22.5;
@@ -378,7 +378,7 @@ namespace Shizuku.Controllers
                                                              10.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
 
             double heatingSP1; // Setpoint of Zone Air Temperature at heating
-            if (isfloor2n4)
+            if (isEvenAHUIndex)
                 heatingSP1 = 23.0;
             else
                 heatingSP1 = 23.0;
@@ -489,17 +489,17 @@ namespace Shizuku.Controllers
                                                               24.0, IO.BACnet.BacnetUnitsId.UNITS_DEGREES_CELSIUS));
 
             dObject.AddBacnetObject(new AnalogInput<double>((uint)obj_Indices.obj_zone1HMD, "Zone 1 Relative Humidity[%]", "Zone 1 Relative Humidity[%]",
-                                                              MAX_SP_HEATING, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
+                                                              50.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
             dObject.AddBacnetObject(new AnalogInput<double>((uint)obj_Indices.obj_zone2HMD, "Zone 2 Relative Humidity[%]", "Zone 2 Relative Humidity[%]",
-                                                              MAX_SP_HEATING, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
+                                                              50.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
             dObject.AddBacnetObject(new AnalogInput<double>((uint)obj_Indices.obj_zone3HMD, "Zone 3 Relative Humidity[%]", "Zone 3 Relative Humidity[%]",
-                                                              MAX_SP_HEATING, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
+                                                              50.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
             dObject.AddBacnetObject(new AnalogInput<double>((uint)obj_Indices.obj_zone4HMD, "Zone 4 Relative Humidity[%]", "Zone 4 Relative Humidity[%]",
-                                                              MAX_SP_HEATING, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
+                                                              50.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
             dObject.AddBacnetObject(new AnalogInput<double>((uint)obj_Indices.obj_zone5HMD, "Zone 5 Relative Humidity[%]", "Zone 5 Relative Humidity[%]",
-                                                              MAX_SP_HEATING, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
+                                                              50.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
             dObject.AddBacnetObject(new AnalogInput<double>((uint)obj_Indices.obj_zone6HMD, "Zone 6 Relative Humidity[%]", "Zone 6 Relative Humidity[%]",
-                                                              MAX_SP_HEATING, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
+                                                              50.0, IO.BACnet.BacnetUnitsId.UNITS_PERCENT_RELATIVE_HUMIDITY));
 
             dObject.AddBacnetObject(new AnalogOutput<double>((uint)obj_Indices.obj_zone1SP_C, "Setpoint of Zone 1 Drybulb Temperature[C]", "Setpoint of Zone 1 Drybulb Temperature[C]",
                                                               24.0, IO.BACnet.BacnetUnitsId.UNITS_DEGREES_CELSIUS));
@@ -664,15 +664,15 @@ namespace Shizuku.Controllers
                 // therefore land on each entry's time, or that entry is never applied. Only the
                 // time of day is compared, which is why the schedules use a fixed placeholder
                 // date.
-                double measuredSATSP = vwvPID.SetPoint;
+                double satSetPoint = vwvPID.SetPoint;
                 foreach (DaySchedule ds in vwvSchs)
                     if (ds.dt.Hour == building.Now.Hour &&
                         ds.dt.Minute == building.Now.Minute &&
                         ds.dt.Second == building.Now.Second)
-                        measuredSATSP = (double)ds.Value;
+                        satSetPoint = (double)ds.Value;
                 // This is set when the schedule changes the mode in this step. The rest of the
                 // step then re-initialises the zone loops and skips the supply air loop.
-                bool udptd = false;
+                bool modeChanged = false;
                 foreach (DaySchedule ds in modeSchs)
                     if (ds.dt.Hour == building.Now.Hour &&
                         ds.dt.Minute == building.Now.Minute &&
@@ -684,7 +684,7 @@ namespace Shizuku.Controllers
                         OperatingMode nm = (OperatingMode)ds.Value;
                         if (nm != Mode)
                         {
-                            udptd = true;
+                            modeChanged = true;
                             // The outdoor-air cut window only starts when the unit leaves ShutOff.
                             // Switching between Cooling, Heating and Ventilating does not restart
                             // it. For example, with the default 30 minutes and a start at 8:00,
@@ -776,7 +776,7 @@ namespace Shizuku.Controllers
                 // setpoint and the half-open valve from the mode change for one step before the
                 // PID acts.
                 if ((Mode == OperatingMode.Cooling || Mode == OperatingMode.Heating) &&
-                    !udptd)
+                    !modeChanged)
                 {
                     // The load-reset flag is re-read each step, so switching it over the network
                     // takes effect without a restart. When it is off, the scheduled value from the
@@ -784,13 +784,13 @@ namespace Shizuku.Controllers
                     OptimizeSupplyAirTemperatureSetPoint = ((BinaryOutput)dObject.ObjectsList[(int)obj_Indices.obj_loadResetEnabled]).PROP_PRESENT_VALUE == 1;
                     if (OptimizeSupplyAirTemperatureSetPoint)
                     {
-                        measuredSATSP = getNewSupplyTemperatureSetpoint(building);
+                        satSetPoint = getNewSupplyTemperatureSetpoint(building);
                     }
                     var ao = (AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_suplyTemperatureSetPointC];
                     // The value is written at priority 8 and then read back from the object. A
                     // command written over the network at a higher priority therefore wins over
                     // both the schedule and the load reset.
-                    WriteValueWithPriority8(measuredSATSP, ao);
+                    WriteValueWithPriority8(satSetPoint, ao);
                     vwvPID.SetPoint = ao.m_PROP_PRESENT_VALUE;
                     // The loop acts on the measured supply air temperature. Its output, between 0
                     // and 1, becomes the lift of the water regulator for the active coil.
@@ -823,10 +823,10 @@ namespace Shizuku.Controllers
                     // This is the zone temperature last copied in by UpdateMeasuredVariables, not
                     // a fresh reading. A zone that does not exist for this AHU keeps its initial
                     // 24 ℃.
-                    double heatingZM0 = ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone1TMP + vavIndex]).m_PROP_PRESENT_VALUE;
+                    double zoneTemperature = ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone1TMP + vavIndex]).m_PROP_PRESENT_VALUE;
                     // On a mode change every zone loop is re-initialised as well, so its direction
                     // follows Heating or non-Heating.
-                    if (udptd ||
+                    if (modeChanged ||
                         vavPIDs[vavIndex].ProportionalGain != nP ||
                         vavPIDs[vavIndex].IntegralTime != nI ||
                         vavPIDs[vavIndex].DerivativeTime != nD)
@@ -837,7 +837,7 @@ namespace Shizuku.Controllers
 
                         vavPIDs[vavIndex].Initialize(vavPIDs[vavIndex].SetPoint, Mode == OperatingMode.Heating);
                     }
-                    vavPIDs[vavIndex].Update(heatingZM0);
+                    vavPIDs[vavIndex].Update(zoneTemperature);
                     ao = (AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone1VAV_Position + vavIndex];
                     // Passed through the position object, so a higher-priority network write
                     // overrides the PID output. The PID limits keep the output between 0.4 and 1.
@@ -1016,12 +1016,9 @@ namespace Shizuku.Controllers
                                 ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone5RADTMP]).m_PROP_PRESENT_VALUE = ahu.ZoneMeanRadiantTemperatureMeters[4].Value;
                                 if (6 <= ahu.VAVNumber)
                                 {
-                                    if (5 < ahu.VAVNumber)
-                                    {
-                                        ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone6TMP]).m_PROP_PRESENT_VALUE = ahu.ZoneThermoMeters[5].Value;
-                                        ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone6HMD]).m_PROP_PRESENT_VALUE = ahu.ZoneHumidityMeters[5].Value;
-                                        ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone6RADTMP]).m_PROP_PRESENT_VALUE = ahu.ZoneMeanRadiantTemperatureMeters[5].Value;
-                                    }
+                                    ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone6TMP]).m_PROP_PRESENT_VALUE = ahu.ZoneThermoMeters[5].Value;
+                                    ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone6HMD]).m_PROP_PRESENT_VALUE = ahu.ZoneHumidityMeters[5].Value;
+                                    ((AnalogInput<double>)dObject.ObjectsList[(int)obj_Indices.obj_zone6RADTMP]).m_PROP_PRESENT_VALUE = ahu.ZoneMeanRadiantTemperatureMeters[5].Value;
                                 }
                             }
                         }

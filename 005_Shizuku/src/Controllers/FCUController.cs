@@ -3,7 +3,6 @@ namespace Shizuku.Controllers
     using System;
     using System.IO.BACnet;
     using Shizuku.Models;
-    using DateTime = System.DateTime;
 
     /// <summary>
     /// This class is the BACnet controller for the two fan coil units on one floor. It reads
@@ -216,9 +215,9 @@ namespace Shizuku.Controllers
                         // so the four groups must stay in the same order and stay contiguous.
                         // Adding a season means shifting every later index and the obj_Indices
                         // enum.
-                        var aSchedule = ((BaCSharp.Schedule)dObject.ObjectsList[4 + i - 0]).m_PROP_WEEKLY_SCHEDULE.days[today];
-                        var evTempSetPoint = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[8 + i - 0]).m_PROP_PRESENT_VALUE;
-                        var wcTempSetPoint = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[13 + i - 0]).m_PROP_PRESENT_VALUE;
+                        var aSchedule = ((BaCSharp.Schedule)dObject.ObjectsList[(int)obj_Indices.obj_operationSchedule1 + i]).m_PROP_WEEKLY_SCHEDULE.days[today];
+                        var evTempSetPoint = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_evTemperatureSetPoint1 + i]).m_PROP_PRESENT_VALUE;
+                        var wcTempSetPoint = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_wcTemperatureSetPoint1 + i]).m_PROP_PRESENT_VALUE;
                         foreach (var aDaySchedule in aSchedule)
                         {
                             // Mode changes only when the simulated clock hits an entry's exact
@@ -233,20 +232,20 @@ namespace Shizuku.Controllers
                         }
 
                         // Setpoint temperature manipulation is locked by PC priority 8.
-                        var bobj1 = (BaCSharp.AnalogOutput<double>)dObject.ObjectsList[25];
+                        var wcSetPointObject = (BaCSharp.AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_wcTemperatureSetPointC];
                         // The active season's setpoint goes out through priority 8, so the value
                         // published on objects 21 and 25 is what the control actually uses. A
                         // higher-priority write from a client would override it.
-                        wcTempSetPoint = WriteValueWithPriority8(wcTempSetPoint, bobj1);
-                        var bobj0 = (BaCSharp.AnalogOutput<double>)dObject.ObjectsList[21];
-                        evTempSetPoint = WriteValueWithPriority8(evTempSetPoint, bobj0);
+                        wcTempSetPoint = WriteValueWithPriority8(wcTempSetPoint, wcSetPointObject);
+                        var evSetPointObject = (BaCSharp.AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_evTemperatureSetPointC];
+                        evTempSetPoint = WriteValueWithPriority8(evTempSetPoint, evSetPointObject);
 
                         // FCU index 0 is the EV hall unit and index 1 is the WC unit on each
                         // floor. The same order holds for SetFCUMode and UpdateMeasuredVariables.
                         var evShizukuFCU = building.AirConditioningSystem.FCUs[FloorNumber][0];
                         var wcShizukuFCU = building.AirConditioningSystem.FCUs[FloorNumber][1];
-                        var evOnOffBand = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[12]).m_PROP_PRESENT_VALUE;
-                        var wcOnOffBand = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[17]).m_PROP_PRESENT_VALUE;
+                        var evOnOffBand = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_evTemperatureSetPointOnOffBand]).m_PROP_PRESENT_VALUE;
+                        var wcOnOffBand = ((BaCSharp.AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_wcTemperatureSetPointOnOffBand]).m_PROP_PRESENT_VALUE;
 
                         // On/Off control of evShizukuFCU
                         if (Mode == OperatingMode.Heating)
