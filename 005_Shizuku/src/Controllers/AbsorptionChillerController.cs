@@ -157,15 +157,15 @@ namespace Shizuku.Controllers
                 int idxCal4 = ((AnalogOutput<int>)this.dObject.ObjectsList[(int)obj_Indices.obj_calendar4]).m_PROP_PRESENT_VALUE;
                 // The calendar numbers are passed straight to GetCalendar, so any number stored in
                 // objects 0 to 3 has to be one that GetCalendar accepts.
-                var schedule1 = bController.GetCalendar(idxCal1);
-                var schedule2 = bController.GetCalendar(idxCal2);
-                var schedule3 = bController.GetCalendar(idxCal3);
-                var schedule4 = bController.GetCalendar(idxCal4);
+                var cal1 = bController.GetCalendar(idxCal1);
+                var cal2 = bController.GetCalendar(idxCal2);
+                var cal3 = bController.GetCalendar(idxCal3);
+                var cal4 = bController.GetCalendar(idxCal4);
                 // The seasons are tested in order, and the first calendar that matches the current
                 // date wins. If seasons overlap, the lower-numbered one takes priority. If none
                 // matches, the method returns before touching the plant, and the chiller keeps its
                 // previous mode, setpoint and fan state.
-                if (AbstractShizukuController.isAFittingDate(schedule1.CalenarEntry, building.Now))
+                if (isAFittingDate(cal1.CalenarEntry, building.Now))
                 {
                     //期間1の条件に当てはまるとき
                     isCoolingMode = ((BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_isCoolingMode1]).PROP_PRESENT_VALUE == 1;
@@ -173,7 +173,7 @@ namespace Shizuku.Controllers
                     outletTemperatureHSP = ((AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_H1]).m_PROP_PRESENT_VALUE;
                     tSPTcd = ((AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSPTcd1]).m_PROP_PRESENT_VALUE;
                 }
-                else if (AbstractShizukuController.isAFittingDate(schedule2.CalenarEntry, building.Now))
+                else if (isAFittingDate(cal2.CalenarEntry, building.Now))
                 {
                     //期間2の条件に当てはまるとき
                     isCoolingMode = ((BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_isCoolingMode2]).PROP_PRESENT_VALUE == 1;
@@ -181,7 +181,7 @@ namespace Shizuku.Controllers
                     outletTemperatureHSP = ((AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_H2]).m_PROP_PRESENT_VALUE;
                     tSPTcd = ((AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSPTcd2]).m_PROP_PRESENT_VALUE;
                 }
-                else if (AbstractShizukuController.isAFittingDate(schedule3.CalenarEntry, building.Now))
+                else if (isAFittingDate(cal3.CalenarEntry, building.Now))
                 {
                     //期間3の条件に当てはまるとき
                     isCoolingMode = ((BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_isCoolingMode3]).PROP_PRESENT_VALUE == 1;
@@ -189,7 +189,7 @@ namespace Shizuku.Controllers
                     outletTemperatureHSP = ((AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_H3]).m_PROP_PRESENT_VALUE;
                     tSPTcd = ((AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSPTcd3]).m_PROP_PRESENT_VALUE;
                 }
-                else if (AbstractShizukuController.isAFittingDate(schedule4.CalenarEntry, building.Now))
+                else if (isAFittingDate(cal4.CalenarEntry, building.Now))
                 {
                     //期間4の条件に当てはまるとき
                     isCoolingMode = ((BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_isCoolingMode4]).PROP_PRESENT_VALUE == 1;
@@ -207,20 +207,20 @@ namespace Shizuku.Controllers
 
             //推奨機能の反映-------------------------------------------------
             //cooling modeの切り替え判定
-            var bO_obj1 = (BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_isCoolingModeC];
+            var bo = (BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_isCoolingModeC];
             // From here on, the value returned for each current-value object replaces the
             // scheduled one. The scheduled value is only the input to that call, and the plant
             // receives whatever comes back.
-            isCoolingMode = WriteValueWithPriority8(isCoolingMode, bO_obj1);
+            isCoolingMode = WriteValueWithPriority8(isCoolingMode, bo);
 
-            var aO_obj1 = (AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_C_C];
-            outletTemperatureCSP = WriteValueWithPriority8<double>(outletTemperatureCSP, aO_obj1);
+            var ao = (AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_C_C];
+            outletTemperatureCSP = WriteValueWithPriority8(outletTemperatureCSP, ao);
 
-            aO_obj1 = (AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_H_C];
-            outletTemperatureHSP = WriteValueWithPriority8<double>(outletTemperatureHSP, aO_obj1);
+            ao = (AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSP_H_C];
+            outletTemperatureHSP = WriteValueWithPriority8(outletTemperatureHSP, ao);
 
-            aO_obj1 = (AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSPTcd_C];
-            tSPTcd = WriteValueWithPriority8<double>(tSPTcd, aO_obj1);
+            ao = (AnalogOutput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tSPTcd_C];
+            tSPTcd = WriteValueWithPriority8(tSPTcd, ao);
 
             //設定値チェック
             if (double.IsNaN(outletTemperatureCSP) || double.IsInfinity(outletTemperatureCSP)) outletTemperatureCSP = 7;
@@ -276,7 +276,7 @@ namespace Shizuku.Controllers
             // only ThermoMeter1 is reported, as the outlet temperature. The pump electricity
             // reading is the sum of the primary pump meters on the chilled water network and the
             // hot water network.
-            Shizuku.Models.DirectFiredAbsorptionChillerSystem directFiredAbsorptionChillerSystem = building.HeatSourceSystem.AbsorptionChillerSystem;
+            DirectFiredAbsorptionChillerSystem directFiredAbsorptionChillerSystem = building.HeatSourceSystem.AbsorptionChillerSystem;
 
             ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tCD_i]).m_PROP_PRESENT_VALUE = directFiredAbsorptionChillerSystem.CoolingWaterCaloriMeter.ThermoMeter2.Value;
             ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tCD_o]).m_PROP_PRESENT_VALUE = directFiredAbsorptionChillerSystem.CoolingWaterCaloriMeter.ThermoMeter1.Value;
@@ -285,8 +285,8 @@ namespace Shizuku.Controllers
             ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tCH_flow]).m_PROP_PRESENT_VALUE = directFiredAbsorptionChillerSystem.ChilledAndHotWaterCaloriMeter.FlowRate;
             ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_tCH_hflow]).m_PROP_PRESENT_VALUE = directFiredAbsorptionChillerSystem.ChilledAndHotWaterCaloriMeter.InstantaneousValue;
             ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_elecAR]).m_PROP_PRESENT_VALUE = directFiredAbsorptionChillerSystem.ElectricityMeter.InstantaneousValue;
-            ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_elecCT]).m_PROP_PRESENT_VALUE =　directFiredAbsorptionChillerSystem.CoolingTower.FanElectricMeter.InstantaneousValue;
-            ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_elecPmp]).m_PROP_PRESENT_VALUE = building.HeatSourceSystem.ChilledWaterNetwork.PrimaryPumpElectricMeter_AR.InstantaneousValue + building.HeatSourceSystem.HotWaterNetwork.PrimaryPumpElectricMeter_AR.InstantaneousValue; ;
+            ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_elecCT]).m_PROP_PRESENT_VALUE = directFiredAbsorptionChillerSystem.CoolingTower.FanElectricMeter.InstantaneousValue;
+            ((AnalogInput<double>)this.dObject.ObjectsList[(int)obj_Indices.obj_elecPmp]).m_PROP_PRESENT_VALUE = building.HeatSourceSystem.ChilledWaterNetwork.PrimaryPumpElectricMeter_AR.InstantaneousValue + building.HeatSourceSystem.HotWaterNetwork.PrimaryPumpElectricMeter_AR.InstantaneousValue;
         }
 
     }

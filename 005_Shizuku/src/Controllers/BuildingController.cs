@@ -262,11 +262,11 @@ namespace Shizuku.Controllers
             this.dObject.AddBacnetObject(calendar2);
             // Calendar 3 (summer)
             Calendar calendar3 = new Calendar((uint)obj_Indices.obj_calendar3, "Calendar 3", "Calendar 3");
-            // Months 6 to 9 (June through September); 0x0FF equals 0xFF, the unspecified value.
-            calendar3.AddEntry(new BacnetDate(0xFF, 6, 0xFF, 0x0FF));
-            calendar3.AddEntry(new BacnetDate(0xFF, 7, 0xFF, 0x0FF));
-            calendar3.AddEntry(new BacnetDate(0xFF, 8, 0xFF, 0x0FF));
-            calendar3.AddEntry(new BacnetDate(0xFF, 9, 0xFF, 0x0FF));
+            // Months 6 to 9 (June through September).
+            calendar3.AddEntry(new BacnetDate(0xFF, 6, 0xFF, 0xFF));
+            calendar3.AddEntry(new BacnetDate(0xFF, 7, 0xFF, 0xFF));
+            calendar3.AddEntry(new BacnetDate(0xFF, 8, 0xFF, 0xFF));
+            calendar3.AddEntry(new BacnetDate(0xFF, 9, 0xFF, 0xFF));
             this.dObject.AddBacnetObject(calendar3);
             // Calendar 4 (mid-season)
             Calendar calendar4 = new Calendar((uint)obj_Indices.obj_calendar4, "Calendar 4", "Calendar 4");

@@ -549,7 +549,7 @@ namespace Shizuku.Controllers
                     if ( sch.dt.Hour == building.Now.Hour && sch.dt.Minute == building.Now.Minute &&sch.dt.Second == building.Now.Second)
                     {
                         var mov = (BaCSharp.AnalogOutput<int>)this.dObject.ObjectsList[(int)obj_Indices.obj_operationModeC];
-                            HeatSourceSystemController.WriteValueWithPriority8<int>( (int)(sch.Value), mov);
+                            WriteValueWithPriority8((int)sch.Value, mov);
                         break;
                     }
                 }
@@ -615,7 +615,7 @@ namespace Shizuku.Controllers
                 // The unit's on state is the OR of the cooling and heating requests; the value
                 // written is whatever the point holds after the priority-8 write, so a
                 // higher-priority override decides the real state.
-                building.HeatSourceSystem.ModuleHeatPumpSystem.IsOperating = HeatSourceSystemController.WriteValueWithPriority8(
+                building.HeatSourceSystem.ModuleHeatPumpSystem.IsOperating = WriteValueWithPriority8(
                     ahpOp_C || ahpOp_H,
                     opState);
                 // When both cooling and heating request the AHP in one step, the heating branch
@@ -634,7 +634,7 @@ namespace Shizuku.Controllers
 
                 // Absorption chillerの起動停止
                 opState = (BaCSharp.BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_arOperating];
-                building.HeatSourceSystem.AbsorptionChillerSystem.IsOperating = HeatSourceSystemController.WriteValueWithPriority8(
+                building.HeatSourceSystem.AbsorptionChillerSystem.IsOperating = WriteValueWithPriority8(
                     arOp_C || arOp_H,
                     opState);
                 // As with the AHP, if both sides request the AR, the heating branch runs last and
@@ -653,7 +653,7 @@ namespace Shizuku.Controllers
                 // HEX storageの起動停止
                 opState = (BaCSharp.BinaryOutput)this.dObject.ObjectsList[(int)obj_Indices.obj_hexOperating];
                 // The HEX has no pump switching here; only its operating flag is commanded.
-                building.HeatSourceSystem.HeatStorageSystem.IsOperating = HeatSourceSystemController.WriteValueWithPriority8(
+                building.HeatSourceSystem.HeatStorageSystem.IsOperating = WriteValueWithPriority8(
                     hexOp_C || hexOp_H,
                     opState);
 

@@ -190,21 +190,21 @@ namespace Shizuku.Controllers
             }
             {
                 // Consider if it has high priority.
-                AnalogOutput<Double> temp;
-                BinaryOutput b = (BinaryOutput)dObject.ObjectsList[(int)obj_Indices.obj_isCoolingMode_C];
-                isCoolingMode = WriteValueWithPriority8(isCoolingMode, b);
+                AnalogOutput<Double> ao;
+                BinaryOutput bo = (BinaryOutput)dObject.ObjectsList[(int)obj_Indices.obj_isCoolingMode_C];
+                isCoolingMode = WriteValueWithPriority8(isCoolingMode, bo);
 
-                temp = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSP_C_C];
-                tSP_C = WriteValueWithPriority8<Double>(tSP_C, temp);
+                ao = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSP_C_C];
+                tSP_C = WriteValueWithPriority8(tSP_C, ao);
 
-                temp = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSP_H_C];
-                tSP_H = WriteValueWithPriority8<Double>(tSP_H, temp);
+                ao = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSP_H_C];
+                tSP_H = WriteValueWithPriority8(tSP_H, ao);
 
-                temp = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSPST_C_C];
-                tSPST_C = WriteValueWithPriority8<Double>(tSPST_C, temp);
+                ao = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSPST_C_C];
+                tSPST_C = WriteValueWithPriority8(tSPST_C, ao);
 
-                temp = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSPST_H_C];
-                tSPST_H = WriteValueWithPriority8<Double>(tSPST_H, temp);
+                ao = (AnalogOutput<Double>)dObject.ObjectsList[(int)obj_Indices.obj_tSPST_H_C];
+                tSPST_H = WriteValueWithPriority8(tSPST_H, ao);
             }
 
             // The setpoint and operating number are pushed into the chiller model here, so this

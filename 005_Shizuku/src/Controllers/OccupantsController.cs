@@ -37,9 +37,8 @@ namespace Shizuku.Controllers {
             this.FloorNumber = floorNumber;
             this.info = info;
             // For example, building 1, floor 0, Clo gives 100000 + 7000 + 100 + 1 = 107101. IDs
-            // stay distinct only while FloorNumber + 1 stays below 100 / 100 floors are few enough
-            // that the term stays below 7000... IDs stay distinct while kinds stay below 100 and
-            // floors stay few enough not to reach the next building's range.
+            // stay distinct while kinds stay below 100 and floors stay few enough not to reach
+            // the next building's range.
             this.DeviceID = buildingID * 100000 + 7000 + (FloorNumber + 1) * 100 + (uint)(info);
             this.makeDeviceObject();
         }

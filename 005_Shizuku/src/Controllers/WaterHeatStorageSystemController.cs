@@ -100,19 +100,19 @@ namespace Shizuku.Controllers
             dObject.AddBacnetObject(new AnalogOutput<int>(0,
                 "Calendar number of schedule 1",
                 "Calendar number of schedule 1",
-                (int)2, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
+                2, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
             dObject.AddBacnetObject(new AnalogOutput<int>(1,
                 "Calendar number of schedule 2",
                 "Calendar number of schedule 2",
-                (int)3, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
+                3, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
             dObject.AddBacnetObject(new AnalogOutput<int>(2,
                 "Calendar number of schedule 3",
                 "Calendar number of schedule 3",
-                (int)4, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
+                4, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
             dObject.AddBacnetObject(new AnalogOutput<int>(3,
                 "Calendar number of schedule 4",
                 "Calendar number of schedule 4",
-                (int)5, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
+                5, System.IO.BACnet.BacnetUnitsId.UNITS_NO_UNITS));
 
             // heating / cooling mode
             dObject.AddBacnetObject(new BinaryOutput(4,
@@ -441,18 +441,18 @@ namespace Shizuku.Controllers
                 ao = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_tSPStrg_C]);
                 st = WriteValueWithPriority8(st, ao);
 
-                double temp1 = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_strgPID_P]).m_PROP_PRESENT_VALUE;
-                double temp2 = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_strgPID_I]).m_PROP_PRESENT_VALUE;
-                double temp3 = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_strgPID_D]).m_PROP_PRESENT_VALUE;
+                double proportionalGain = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_strgPID_P]).m_PROP_PRESENT_VALUE;
+                double integralTime = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_strgPID_I]).m_PROP_PRESENT_VALUE;
+                double derivativeTime = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_strgPID_D]).m_PROP_PRESENT_VALUE;
                 // The plant gains are only copied in when a reading differs, and any change to the
                 // three storage terms forces the storage loop to restart on this step.
-                isStrgPIDChanged = !(this.strgPID.ProportionalGain == temp1 && this.strgPID.IntegralTime == temp2) || this.strgPID.DerivativeTime != temp3;
-                strgPID.ProportionalGain = temp1; strgPID.IntegralTime = temp2; strgPID.DerivativeTime = temp3;
-                temp1 = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_splyPID_P]).m_PROP_PRESENT_VALUE;
-                temp2 = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_splyPID_I]).m_PROP_PRESENT_VALUE;
-                temp3 = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_splyPID_D]).m_PROP_PRESENT_VALUE;
-                isSplyPIDChanged = !(this.splyPID.ProportionalGain == temp1 && this.splyPID.IntegralTime == temp2) || this.splyPID.DerivativeTime != temp3;
-                splyPID.ProportionalGain = temp1; splyPID.IntegralTime = temp2; splyPID.DerivativeTime = temp3;
+                isStrgPIDChanged = !(this.strgPID.ProportionalGain == proportionalGain && this.strgPID.IntegralTime == integralTime) || this.strgPID.DerivativeTime != derivativeTime;
+                strgPID.ProportionalGain = proportionalGain; strgPID.IntegralTime = integralTime; strgPID.DerivativeTime = derivativeTime;
+                proportionalGain = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_splyPID_P]).m_PROP_PRESENT_VALUE;
+                integralTime = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_splyPID_I]).m_PROP_PRESENT_VALUE;
+                derivativeTime = ((AnalogOutput<double>)dObject.ObjectsList[(int)obj_Indices.obj_splyPID_D]).m_PROP_PRESENT_VALUE;
+                isSplyPIDChanged = !(this.splyPID.ProportionalGain == proportionalGain && this.splyPID.IntegralTime == integralTime) || this.splyPID.DerivativeTime != derivativeTime;
+                splyPID.ProportionalGain = proportionalGain; splyPID.IntegralTime = integralTime; splyPID.DerivativeTime = derivativeTime;
             }
 
             WaterHeatStorageSystem o = building.HeatSourceSystem.HeatStorageSystem;
