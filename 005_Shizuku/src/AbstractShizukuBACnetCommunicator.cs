@@ -34,7 +34,7 @@ namespace Shizuku
         private BacnetClient client;
 
         //BACnetアドレスリスト
-        public System.Collections.Generic.Dictionary<uint, BacnetAddress> BacnetAddressList { get; set; }
+        public Dictionary<uint, BacnetAddress> BacnetAddressList { get; set; }
 
         /// <summary>
         /// Subclasses decide when reads and writes run; dtNow is the caller's current time.
@@ -70,14 +70,14 @@ namespace Shizuku
             //取得したいプロパティを列挙型で指定する
             BacnetPropertyReference[] properties = new BacnetPropertyReference[]
             {
-                new BacnetPropertyReference((uint)BacnetPropertyIds.PROP_PRESENT_VALUE,System.UInt32.MaxValue)
+                new BacnetPropertyReference((uint)BacnetPropertyIds.PROP_PRESENT_VALUE,uint.MaxValue)
             };
 
             // Filled by the request; read only when the request reports success.
             IList<BacnetReadAccessResult> result;
 
             //読み出し対象をリストへ格納する
-            System.Collections.Generic.List<BacnetReadAccessSpecification> readAccess = new List<BacnetReadAccessSpecification>();
+            List<BacnetReadAccessSpecification> readAccess = new List<BacnetReadAccessSpecification>();
             for (int i = 0; i < objectIDs.Length; i++)
                 readAccess.Add(new BacnetReadAccessSpecification(new BacnetObjectId(convertType(objectIDs[i].type), objectIDs[i].instance), properties));
 
@@ -111,7 +111,7 @@ namespace Shizuku
             var device = new BacnetObjectId(convertType(objectID.type), objectID.instance);
 
             //出力値格納用リスト
-            IList<BacnetValue> presentValueVariable = new List<BacnetValue>();
+            IList<BacnetValue> presentValueVariable;
 
             //取得したいプロパティを列挙型で指定する
             //ここでは現在値を指定する

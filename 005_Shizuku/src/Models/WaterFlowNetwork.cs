@@ -329,24 +329,24 @@ namespace Shizuku.Models
             // At zero flow the target becomes the outdoor temperature, approached only slowly (10
             // / 2.43e6 1/s).
             var enthalpy = (capcity * this.hsAveTmp + HEATLOSS_C * this.oaTmp) / (capcity + HEATLOSS_C);
-            double testtime;
-            // testtime is an inverse time constant (1/s): total conductance divided by the header
+            double decayRate;
+            // decayRate is an inverse time constant (1/s): total conductance divided by the header
             // heat capacity.
-            if (this.isChilledWaterNetwork) testtime = (capcity + HEATLOSS_C) / HEAD_CAPACITY_C;
-            else testtime = (capcity + HEATLOSS_C) / HEAD_CAPACITY_H;
-            this.shThermo.Update(this.TimeStep, enthalpy, testtime, this.SupplyHeaderTemperature);
+            if (this.isChilledWaterNetwork) decayRate = (capcity + HEATLOSS_C) / HEAD_CAPACITY_C;
+            else decayRate = (capcity + HEATLOSS_C) / HEAD_CAPACITY_H;
+            this.shThermo.Update(this.TimeStep, enthalpy, decayRate, this.SupplyHeaderTemperature);
             // Exponential relaxation toward the mixed target. With 0.01 m3/s, capcity is 41,860
-            // W/K and testtime is about 0.0172 1/s for chilled water. That gives a time constant
+            // W/K and decayRate is about 0.0172 1/s for chilled water. That gives a time constant
             // near 58 s, so a 60 s step keeps about 36% (exp(-1.03)) of the old difference.
-            this.SupplyHeaderTemperature = enthalpy + (this.SupplyHeaderTemperature - enthalpy) * Math.Exp(-testtime * this.TimeStep);
+            this.SupplyHeaderTemperature = enthalpy + (this.SupplyHeaderTemperature - enthalpy) * Math.Exp(-decayRate * this.TimeStep);
 
             // 還り
             capcity = WATER_SPECIFIC_HEAT * 1e6 * this.ahuTtlFlow;
             enthalpy = (capcity * this.ahuAveTmp + HEATLOSS_C * this.oaTmp) / (capcity + HEATLOSS_C);
-            if (this.isChilledWaterNetwork) testtime = (capcity + HEATLOSS_C) / HEAD_CAPACITY_C;
-            else testtime = (capcity + HEATLOSS_C) / HEAD_CAPACITY_H;
-            this.rhThermo.Update(this.TimeStep, enthalpy, testtime, this.ReturnHeaderTemperature);
-            this.ReturnHeaderTemperature = enthalpy + (this.ReturnHeaderTemperature - enthalpy) * Math.Exp(-testtime * this.TimeStep);
+            if (this.isChilledWaterNetwork) decayRate = (capcity + HEATLOSS_C) / HEAD_CAPACITY_C;
+            else decayRate = (capcity + HEATLOSS_C) / HEAD_CAPACITY_H;
+            this.rhThermo.Update(this.TimeStep, enthalpy, decayRate, this.ReturnHeaderTemperature);
+            this.ReturnHeaderTemperature = enthalpy + (this.ReturnHeaderTemperature - enthalpy) * Math.Exp(-decayRate * this.TimeStep);
             #endregion
 
             #region 弁のリフトとポンプの回転数を更新
@@ -413,14 +413,14 @@ namespace Shizuku.Models
                 // An infinite result means every coil valve path is fully closed. A finite
                 // substitute keeps the solver from receiving infinity.
                 if (double.IsInfinity(resist))
-                    this.sResist.Resistance = this.SSBypass.GetResistance() * HEATLOSS_C;
+                    this.sResist.Resistance = this.SSBypass.GetResistance() * 10;
                 else this.sResist.Resistance = resist;
                 #endregion
 
                 #region ネットワーク内部の解を求められなかった場合
                 // When the solver fails, the step ends here. Coil flows keep their previous
                 // values, and neither the heat-storage pump step nor the electricity meters run.
-                if (!this.cNet.Solve(LINEAR_WEIGHT))
+                if (!this.cNet.Solve(0.5))
                 {
                     return;
                 }
@@ -597,15 +597,11 @@ namespace Shizuku.Models
         }
         public void MoveAHPPumps()
         {
-            CentrifugalPump pmp1 = this.pumps[Pump.AirSourceHeatPump_1];
-            CentrifugalPump pmp2 = this.pumps[Pump.AirSourceHeatPump_2];
-            CentrifugalPump pmp3 = this.pumps[Pump.AirSourceHeatPump_3];
-            // Chained assignment: both pumps 4 and 5 get false, and that false is copied to pumps
-            // 1 to 3, so all five are marked running.
-            bool isShutOff = this.pumps[Pump.AirSourceHeatPump_4].IsShutOff = this.pumps[Pump.AirSourceHeatPump_5].IsShutOff = false;
-            pmp3.IsShutOff = isShutOff;
-            pmp2.IsShutOff = isShutOff;
-            pmp1.IsShutOff = isShutOff;
+            this.pumps[Pump.AirSourceHeatPump_1].IsShutOff = false;
+            this.pumps[Pump.AirSourceHeatPump_2].IsShutOff = false;
+            this.pumps[Pump.AirSourceHeatPump_3].IsShutOff = false;
+            this.pumps[Pump.AirSourceHeatPump_4].IsShutOff = false;
+            this.pumps[Pump.AirSourceHeatPump_5].IsShutOff = false;
         }
 
         public ImmutableCentrifugalPump GetPump(Pump pump)
@@ -686,7 +682,7 @@ namespace Shizuku.Models
                     for (int j = 0; j < this.regs[i].Length; j++)
                         this.regs[i][j].IsTotallyClosable = true;
                 }
-                this.pipeRs[6] = RANGE_ABILITY / Math.Pow(pipes[0], 2);
+                this.pipeRs[6] = 30 / Math.Pow(pipes[0], 2);
                 // Section resistance: a drop of 4 at the section's listed flow. The pipes array is
                 // indexed from the header end, and pipeRs is stored in reverse.
                 this.pipeRs[5] = 4 / Math.Pow(pipes[1], 2);
@@ -727,7 +723,7 @@ namespace Shizuku.Models
                     for (int j = 0; j < this.regs[i].Length; j++)
                         this.regs[i][j].IsTotallyClosable = true;
                 }
-                this.pipeRs[6] = RANGE_ABILITY / Math.Pow(pipes[0], 2);
+                this.pipeRs[6] = 30 / Math.Pow(pipes[0], 2);
                 this.pipeRs[5] = 4 / Math.Pow(pipes[1], 2);
                 this.pipeRs[4] = 4 / Math.Pow(pipes[2], 2);
                 this.pipeRs[3] = 4 / Math.Pow(pipes[3], 2);

@@ -3,7 +3,6 @@ using Popolo.HVAC.HeatExchanger;
 using Popolo.HVAC.ThermalStorage;
 using System;
 using System.Linq;
-using System.Resources;
 
 namespace Shizuku.Models
 {
@@ -146,7 +145,7 @@ namespace Shizuku.Models
         /// Get thermometers attached on the surface of the water tank.
         /// </summary>
         public ImmutableSensor[] WaterTankThermoMeters
-        { get { ImmutableSensor[] temp = tnkMeters; return temp; } }
+        { get { return tnkMeters; } }
 
         /// <summary>
         /// Get the calorimeter for storing heat.
