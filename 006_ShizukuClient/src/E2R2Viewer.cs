@@ -108,15 +108,15 @@ namespace ShizukuClient
                         if (ctSource.IsCancellationRequested) return;
 
                         // property type
-                        BacnetPropertyReference[] PROP_PRESENT_VALUE = {
-                            new BacnetPropertyReference( /* PROP_PRESENT_VALUE */ 85, System.UInt32.MaxValue) };
+                        BacnetPropertyReference[] propertyReference = {
+                            new BacnetPropertyReference((uint)BacnetPropertyIds.PROP_PRESENT_VALUE, uint.MaxValue) };
                         // read properties
                         BacnetReadAccessSpecification[] property_read = {
-                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_e2r2), PROP_PRESENT_VALUE),
-                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_err), PROP_PRESENT_VALUE) ,
-                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_drr), PROP_PRESENT_VALUE),
-                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_err_inst), PROP_PRESENT_VALUE),
-                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_drr_inst), PROP_PRESENT_VALUE)
+                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_e2r2), propertyReference),
+                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_err), propertyReference) ,
+                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_drr), propertyReference),
+                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_err_inst), propertyReference),
+                            new BacnetReadAccessSpecification(new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_INPUT, (uint)obj_Indices.obj_drr_inst), propertyReference)
                         };
                         IList<BacnetReadAccessResult> read;
 

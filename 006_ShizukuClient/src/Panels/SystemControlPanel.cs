@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO.BACnet;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace ShizukuClient.Panels
@@ -48,7 +47,7 @@ namespace ShizukuClient.Panels
                 {
                     new BacnetReadAccessSpecification
                     (
-                        new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, 0),
+                        new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)obj_Indices_system.obj_accRate),
                         propRef
                     ),
                     new BacnetReadAccessSpecification
@@ -61,7 +60,7 @@ namespace ShizukuClient.Panels
                 if (client.ReadPropertyMultipleRequest(adList[key], readAccessSpec, out valueList, 0))
                 {
                     uint accRate = (uint)(valueList[0].values[0].value[0].Value);
-                    bool ctrlSpd = (uint)(valueList[1].values[0].value[0].Value) == 1 ? true : false;
+                    bool ctrlSpd = (uint)(valueList[1].values[0].value[0].Value) == 1;
 
                     // The read may run off the UI thread, so trackBar and label are touched only
                     // through Invoke.
@@ -127,13 +126,13 @@ namespace ShizukuClient.Panels
 
             // The rate is written before the flag, and at the top tick it is still sent (16 gives
             // 960) though the flag then switches the limit off.
-            client.WritePropertyRequest(adr, new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, 0), BacnetPropertyIds.PROP_PRESENT_VALUE, values);
+            client.WritePropertyRequest(adr, new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)obj_Indices_system.obj_accRate), BacnetPropertyIds.PROP_PRESENT_VALUE, values);
 
             // The flag is 1 when the rate is limited, 0 at the top tick for full speed; initDraw
             // reads it the same way.
-            bool useMax = (trackBar.Value == trackBar.Maximum) ? false : true;
+            bool ctrlSpd = trackBar.Value != trackBar.Maximum;
             values = new List<BacnetValue>();
-            values.Add(new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_UNSIGNED_INT, (uint)(useMax ? 1 : 0)));
+            values.Add(new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_UNSIGNED_INT, (uint)(ctrlSpd ? 1 : 0)));
             client.WritePropertyRequest(
                 adr,
                 new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_OUTPUT, (uint)obj_Indices_system.obj_ctrlSpd),
@@ -149,12 +148,12 @@ namespace ShizukuClient.Panels
             if (!adList.ContainsKey(key))
                 return;
             // Writing 1 to the makeBackup binary output asks the simulator to save a backup.
-            BacnetObjectId obj_drr = new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_OUTPUT, (uint)obj_Indices_system.obj_makeBackup);
+            BacnetObjectId makeBackupId = new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_OUTPUT, (uint)obj_Indices_system.obj_makeBackup);
 
             IList<BacnetValue> values = new List<BacnetValue>();
             values.Add(new BacnetValue(1u));
 
-            client.WritePropertyRequest(adList[key], obj_drr, BacnetPropertyIds.PROP_PRESENT_VALUE, values);
+            client.WritePropertyRequest(adList[key], makeBackupId, BacnetPropertyIds.PROP_PRESENT_VALUE, values);
         }
     }
 }
