@@ -181,7 +181,6 @@ namespace ExcelCommunicator
             for (int i = 0; i < 20; i++)
                 inputTable[i] = sReader.ReadLine().Split(new char[] {','});
 
-            IList<BacnetValue> oPresentValue = new List<BacnetValue>();
             for (int i = 0; i < 20; i++)
             {
                 Console.Write("Write Calendar Name " + (i + 1) + "... ");
@@ -291,11 +290,11 @@ namespace ExcelCommunicator
                 {
                     bool[] days = new bool[365];
                     // An empty date list leaves every day false.
-                    if (olist[(int)n].values[0].value.Count != 0)
+                    if (olist[n].values[0].value.Count != 0)
                     {
                         // Only the first value is decoded, because the library returns the whole
                         // date list as one calendar entry value.
-                        BACnetCalendarEntry entry = (BACnetCalendarEntry)olist[(int)n].values[0].value[0].Value;
+                        BACnetCalendarEntry entry = (BACnetCalendarEntry)olist[n].values[0].value[0].Value;
 
                         foreach (var item in entry.Entries)
                         {
@@ -314,11 +313,11 @@ namespace ExcelCommunicator
                                             days[m] = true;
                                     }
                                     else
-                                        for (DateTime time = new DateTime(2019, (int)date.month, 1); time.Month == date.month; time = time.AddDays(1))
+                                        for (DateTime time = new DateTime(2019, date.month, 1); time.Month == date.month; time = time.AddDays(1))
                                             days[time.DayOfYear - 1] = true;
                                 }
                                 else
-                                    days[(new DateTime(2019, (int)date.month, (int)date.day)).DayOfYear - 1] = true;
+                                    days[(new DateTime(2019, date.month, date.day)).DayOfYear - 1] = true;
                             }
                         }
                     }
@@ -387,7 +386,7 @@ namespace ExcelCommunicator
             {
                 string[] nOut = new string[olist.Count];
                 for (int n = 0; n < olist.Count; n++)
-                    nOut[n] = (string)olist[(int)n].values[0].value[0].Value;
+                    nOut[n] = (string)olist[n].values[0].value[0].Value;
                 return nOut;
             }
             else
@@ -445,7 +444,6 @@ namespace ExcelCommunicator
                 for (int n = 0; n < compList.Count; n++)
                 {
                     Console.Write("Setting " + nameList[n] + "...  ");
-                    IList<BacnetValue> oPresentValue = new List<BacnetValue>();
                     if (bacnet_client.WritePropertyRequest(addList[compList[n]], new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)m), BacnetPropertyIds.PROP_PRESENT_VALUE,
                         new BacnetValue[] { new BacnetValue(opSignal) }))
                         Console.WriteLine("Success");
@@ -558,7 +556,6 @@ namespace ExcelCommunicator
                 for (int n = 0; n < compList.Count; n++)
                 {
                     Console.Write("Setting " + nameList[n] + "...  ");
-                    IList<BacnetValue> oPresentValue = new List<BacnetValue>();
                     if (bacnet_client.WritePropertyRequest(addList[compList[n]], new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)m), BacnetPropertyIds.PROP_PRESENT_VALUE,
                         new BacnetValue[] { new BacnetValue(opSignal) }))
                         Console.WriteLine("Success");
@@ -628,11 +625,11 @@ namespace ExcelCommunicator
                         // parse as a number and is encoded as a double.
                         if (h == 0 || inputTable[h][8 + n] != inputTable[h - 1][8 + n])
                         {
-                            string modeStr = inputTable[h][8 + n].Trim(DBL_Q);
+                            string setPointStr = inputTable[h][8 + n].Trim(DBL_Q);
                             BacnetValue timeValue = Property.DeserializeValue(h + ":00:00", BacnetApplicationTags.BACNET_APPLICATION_TAG_TIME);
-                            BacnetValue modeValue = Property.DeserializeValue(modeStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_DOUBLE);
+                            BacnetValue setPointValue = Property.DeserializeValue(setPointStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_DOUBLE);
                             ASN1.bacapp_encode_application_data(buffer, timeValue);
-                            ASN1.bacapp_encode_application_data(buffer, modeValue);
+                            ASN1.bacapp_encode_application_data(buffer, setPointValue);
                         }
                     }
                     ASN1.encode_closing_tag(buffer, 0);
@@ -682,7 +679,7 @@ namespace ExcelCommunicator
                 // The block's third line carries each unit's season. Columns 14, 21 and 28 are
                 // compared with "Cooling" for the heat pump, the chiller and the storage tank.
                 string[] bStrs = sReader.ReadLine().Split(',');
-                bool f1 = bStrs[14].Trim(DBL_Q) == "Cooling", f2 = bStrs[21].Trim(DBL_Q) == "Cooling", f3 = bStrs[28].Trim(DBL_Q) == "Cooling";
+                bool isAHPCooling = bStrs[14].Trim(DBL_Q) == "Cooling", isARCooling = bStrs[21].Trim(DBL_Q) == "Cooling", isStorageCooling = bStrs[28].Trim(DBL_Q) == "Cooling";
                 sReader.ReadLine();
 
                 string[][] inputTable = new string[24][];
@@ -717,7 +714,7 @@ namespace ExcelCommunicator
                 // The cooling flag is sent as 1 or 0 to BINARY_OUTPUT 4 + m of each unit.
                 var id = new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_OUTPUT, 4 + (uint)m);
                 oPresentValue.Clear();
-                oPresentValue.Add(new BacnetValue((uint)(f1 ? 1 : 0)));
+                oPresentValue.Add(new BacnetValue((uint)(isAHPCooling ? 1 : 0)));
                 if (bacnet_client.WritePropertyRequest(addList[101100], id, BacnetPropertyIds.PROP_PRESENT_VALUE, oPresentValue))
                     Console.WriteLine("Success");
                 else
@@ -726,7 +723,7 @@ namespace ExcelCommunicator
                 Console.WriteLine("Set operating mode " + (m + 1) + " (Absorption chiller)");
                 id = new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_OUTPUT, 4 + (uint)m);
                 oPresentValue.Clear();
-                oPresentValue.Add(new BacnetValue((uint)(f2 ? 1 : 0)));
+                oPresentValue.Add(new BacnetValue((uint)(isARCooling ? 1 : 0)));
                 if (bacnet_client.WritePropertyRequest(addList[101200], id, BacnetPropertyIds.PROP_PRESENT_VALUE, oPresentValue))
                     Console.WriteLine("Success");
                 else
@@ -735,7 +732,7 @@ namespace ExcelCommunicator
                 Console.WriteLine("Set operating mode " + (m + 1) + " (Water heat storage tank)");
                 id = new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_OUTPUT, 4 + (uint)m);
                 oPresentValue.Clear();
-                oPresentValue.Add(new BacnetValue((uint)(f3 ? 1 : 0)));
+                oPresentValue.Add(new BacnetValue((uint)(isStorageCooling ? 1 : 0)));
                 if (bacnet_client.WritePropertyRequest(addList[102000], id, BacnetPropertyIds.PROP_PRESENT_VALUE, oPresentValue))
                     Console.WriteLine("Success");
                 else
@@ -803,11 +800,11 @@ namespace ExcelCommunicator
                     {
                         if (h % 2 == 0 || inputTable[h][8 + n] != inputTable[h - 1][8 + n])
                         {
-                            string modeStr = inputTable[h][8 + n].Trim(DBL_Q);
+                            string stageStr = inputTable[h][8 + n].Trim(DBL_Q);
                             BacnetValue timeValue = Property.DeserializeValue(h + ":00:00", BacnetApplicationTags.BACNET_APPLICATION_TAG_TIME);
-                            BacnetValue modeValue = Property.DeserializeValue(modeStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT);
+                            BacnetValue stageValue = Property.DeserializeValue(stageStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT);
                             ASN1.bacapp_encode_application_data(buffer, timeValue);
-                            ASN1.bacapp_encode_application_data(buffer, modeValue);
+                            ASN1.bacapp_encode_application_data(buffer, stageValue);
                         }
                     }
                     ASN1.encode_closing_tag(buffer, 0);
@@ -833,11 +830,11 @@ namespace ExcelCommunicator
                     {
                         if (h % 2 == 0 || inputTable[h][15 + n] != inputTable[h - 1][15 + n])
                         {
-                            string modeStr = inputTable[h][15 + n].Trim(DBL_Q);
+                            string stageStr = inputTable[h][15 + n].Trim(DBL_Q);
                             BacnetValue timeValue = Property.DeserializeValue(h + ":00:00", BacnetApplicationTags.BACNET_APPLICATION_TAG_TIME);
-                            BacnetValue modeValue = Property.DeserializeValue(modeStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT);
+                            BacnetValue stageValue = Property.DeserializeValue(stageStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT);
                             ASN1.bacapp_encode_application_data(buffer, timeValue);
-                            ASN1.bacapp_encode_application_data(buffer, modeValue);
+                            ASN1.bacapp_encode_application_data(buffer, stageValue);
                         }
                     }
                     ASN1.encode_closing_tag(buffer, 0);
@@ -863,11 +860,11 @@ namespace ExcelCommunicator
                     {
                         if (h % 2 == 0 || inputTable[h][22 + n] != inputTable[h - 1][22 + n])
                         {
-                            string modeStr = inputTable[h][22 + n].Trim(DBL_Q);
+                            string stageStr = inputTable[h][22 + n].Trim(DBL_Q);
                             BacnetValue timeValue = Property.DeserializeValue(h + ":00:00", BacnetApplicationTags.BACNET_APPLICATION_TAG_TIME);
-                            BacnetValue modeValue = Property.DeserializeValue(modeStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT);
+                            BacnetValue stageValue = Property.DeserializeValue(stageStr, BacnetApplicationTags.BACNET_APPLICATION_TAG_SIGNED_INT);
                             ASN1.bacapp_encode_application_data(buffer, timeValue);
-                            ASN1.bacapp_encode_application_data(buffer, modeValue);
+                            ASN1.bacapp_encode_application_data(buffer, stageValue);
                         }
                     }
                     ASN1.encode_closing_tag(buffer, 0);
