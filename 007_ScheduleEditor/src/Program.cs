@@ -167,7 +167,6 @@ namespace ScheduleEditor
                 for (int c = 0; c < CONTROLLER_NUMBER.Count; c++)
                 {
                     Console.Write("Setting " + CONTROLLER_NAME[c] + "...  ");
-                    IList<BacnetValue> writeDataCalNum = new List<BacnetValue>();
                     // CONTROLLER_NUMBER values are keys into addList; a number not present in
                     // ExclusivePort.csv throws KeyNotFoundException and stops the run partway.
                     if (bClient.WritePropertyRequest(addList[CONTROLLER_NUMBER[c]], new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, l_num), BacnetPropertyIds.PROP_PRESENT_VALUE, new BacnetValue[] { new BacnetValue(calNum) }))
@@ -291,7 +290,6 @@ namespace ScheduleEditor
                 for (int c = 0; c < CONTROLLER_NUMBER.Count; c++)
                 {
                     Console.Write("Setting " + CONTROLLER_NAME[c] + "...  ");
-                    IList<BacnetValue> writeDataCalNum = new List<BacnetValue>();
                     if (bClient.WritePropertyRequest(addList[CONTROLLER_NUMBER[c]], new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, l_num), BacnetPropertyIds.PROP_PRESENT_VALUE, new BacnetValue[] { new BacnetValue(calNum) }))
                         Console.WriteLine("Success");
                     else
@@ -421,8 +419,6 @@ namespace ScheduleEditor
 
                 //カレンダー設定
                 Console.WriteLine("Set Calendar Number of Schedule " + (l_num + 1));
-
-                IList<BacnetValue> writeDataCalNum = new List<BacnetValue>();
 
                 if (bClient.WritePropertyRequest(centralAddress, new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)l_num), BacnetPropertyIds.PROP_PRESENT_VALUE, new BacnetValue[] { new BacnetValue(calNum) }))
                     Console.WriteLine("Success");
