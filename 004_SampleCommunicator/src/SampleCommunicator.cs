@@ -84,14 +84,14 @@ namespace SampleCommunicator
                     {
                         // The first argument goes in as relative humidity and the second as
                         // radiant temperature, so for th=0 that is instance 68 with instance 95.
-                        double pmv = calculateTemperature((double)share[th].values[0].value[0].Value, (double)share[6 + th].values[0].value[0].Value);
+                        double targetTemperature = calculateTemperature((double)share[th].values[0].value[0].Value, (double)share[6 + th].values[0].value[0].Value);
 
                         // 020目標温度書き込み
                         var present = new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_OUTPUT, (uint)(th + 74));
                         // Analog output 74+th receives the result, so th=0 writes instance 74 and
                         // th=5 writes instance 79.
                         IList<BacnetValue> presentValues = new List<BacnetValue>();
-                        presentValues.Add(new BacnetValue(pmv));
+                        presentValues.Add(new BacnetValue(targetTemperature));
                         // The return value is ignored, so one failed write does not stop the
                         // remaining items or controllers.
                         this.client.WritePropertyRequest(addList[devId], present, BacnetPropertyIds.PROP_PRESENT_VALUE, presentValues);
