@@ -125,14 +125,14 @@ namespace RemoteCommunicator
 
         static bool getDateTime(BacnetClient client, BacnetAddress address, out DateTime dtNow)
         {
-            IList<BacnetValue> teorirandom = new List<BacnetValue>();
+            IList<BacnetValue> values;
             var oid = new BacnetObjectId(BacnetObjectTypes.OBJECT_DATETIME_VALUE, 0);
-            if (client.ReadPropertyRequest(address, oid, BacnetPropertyIds.PROP_PRESENT_VALUE, out teorirandom))
+            if (client.ReadPropertyRequest(address, oid, BacnetPropertyIds.PROP_PRESENT_VALUE, out values))
             {
                 // The present value comes back as two parts. Element 0 supplies the date and
                 // element 1 the time of day, and only their fields are merged below.
-                var dtDay = (DateTime)teorirandom[0].Value;
-                var dtMin = (DateTime)teorirandom[1].Value;
+                var dtDay = (DateTime)values[0].Value;
+                var dtMin = (DateTime)values[1].Value;
                 // Milliseconds are dropped, so every timestamp passed on is whole seconds.
                 dtNow = new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, dtMin.Hour, dtMin.Minute, dtMin.Second);
                 return true;
