@@ -57,9 +57,9 @@ namespace MakeHourlyData
                             // and it also names the columns that hold counters.
                             if (first)
                             {
-                                string d = sr.ReadLine();
-                                sw.WriteLine(d);
-                                desc = d.Split(',');
+                                string header = sr.ReadLine();
+                                sw.WriteLine(header);
+                                desc = header.Split(',');
                             }
                             else
                                 sr.ReadLine();
