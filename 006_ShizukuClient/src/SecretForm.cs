@@ -42,10 +42,7 @@ namespace ShizukuClient
             // throws.
             if (ctrlSpd) trackBar.Value = (int)Math.Floor(accRate / 60d);
             else trackBar.Value = trackBar.Maximum;
-            // Position 0 stands for a rate of 1, as in trackBar_Scroll.
-            if (trackBar.Value == trackBar.Minimum) lbl_rate.Text = "1";
-            else if (trackBar.Value == trackBar.Maximum) lbl_rate.Text = "Max Speed";
-            else lbl_rate.Text = (trackBar.Value * 60).ToString("F0");
+            lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
 
             // 0xBAC0 is the standard BACnet/IP UDP port, 47808. Each read can block the polling
             // loop for up to the 5 s timeout.
@@ -59,10 +56,7 @@ namespace ShizukuClient
 
         private void trackBar_Scroll(object sender, EventArgs e)
         {
-            // Position 0 stands for a rate of 1, matching what Apply writes.
-            if (trackBar.Value == trackBar.Minimum) lbl_rate.Text = "1";
-            else if (trackBar.Value == trackBar.Maximum) lbl_rate.Text = "Max Speed";
-            else lbl_rate.Text = (trackBar.Value * 60).ToString("F0");
+            lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
             btnAply.Enabled = true;
         }
 

@@ -2,9 +2,21 @@ using System;
 using System.Collections.Generic;
 
 using System.IO.BACnet;
+using System.Windows.Forms;
 
 namespace ShizukuClient {
     internal static class ShizukuGeneralFncs {
+        /// <summary>
+        /// The acceleration rate a speed track bar stands for: position 0 means a rate of 1 (as
+        /// Apply writes it), the top position full speed, and the others position times 60
+        /// (position 5 shows 300).
+        /// </summary>
+        internal static string RateText(TrackBar trackBar) {
+            if (trackBar.Value == trackBar.Minimum) return "1";
+            else if (trackBar.Value == trackBar.Maximum) return "Max Speed";
+            else return (trackBar.Value * 60).ToString("F0");
+        }
+
         /// <summary>
         /// Each ordinal equals the object instance number read below: date-time is 0, outdoor
         /// temperature 1, humidity 2, and calendar1_name through calendar20_name are 23 through 42.

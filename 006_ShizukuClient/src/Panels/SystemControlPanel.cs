@@ -73,13 +73,7 @@ namespace ShizukuClient.Panels
                         else
                             trackBar.Value = trackBar.Maximum;
 
-                        // Tick 0 stands for a rate of 1, as in trackBar_Scroll.
-                        if (trackBar.Value == trackBar.Minimum)
-                            lbl_rate.Text = "1";
-                        else if (trackBar.Value == trackBar.Maximum)
-                            lbl_rate.Text = "Max Speed";
-                        else
-                            lbl_rate.Text = (trackBar.Value * 60).ToString("F0");
+                        lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
                     }));
                 }
             }
@@ -91,18 +85,9 @@ namespace ShizukuClient.Panels
         {
         }
 
-        /// <summary>
-        /// Tick 0 means rate 1, the top tick means full speed, and other ticks mean ticks times 60
-        /// (tick 5 shows 300).
-        /// </summary>
         private void trackBar_Scroll(object sender, EventArgs e)
         {
-            if (trackBar.Value == trackBar.Minimum)
-                lbl_rate.Text = "1";
-            else if (trackBar.Value == trackBar.Maximum)
-                lbl_rate.Text = "Max Speed";
-            else
-                lbl_rate.Text = (trackBar.Value * 60).ToString("F0");
+            lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
             // Apply stays enabled only until the changed value is sent.
             btnAply.Enabled = true;
         }
