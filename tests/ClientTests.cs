@@ -159,6 +159,30 @@ namespace Shizuku.Tests
         }
 
         /// <summary>
+        /// A controlled rate beyond the track bar's 16 positions (1020 s/s and more, which the
+        /// emulator's rate= takes) stands at the top on both screens that show it.
+        /// </summary>
+        [Fact]
+        public void ARateBeyondTheTrackBarStandsAtItsTop()
+        {
+            object rate = c.Read(SYSTEM, Kind.AO, 0);
+            Assert.True(c.Write(SYSTEM, Kind.AO, 0, 1200u, 8));
+            try
+            {
+                runClient(accepted, press("Speed Settings"), () =>
+                {
+                    SystemControlForm form = open<SystemControlForm>();
+                    SecretForm speed = open<SecretForm>();
+                    if (form == null || speed == null) return false;
+                    Assert.Equal("Max Speed", find<Label>(form, "lbl_rate").Text);
+                    Assert.Equal("Max Speed", find<Label>(speed, "lbl_rate").Text);
+                    return true;
+                });
+            }
+            finally { c.Write(SYSTEM, Kind.AO, 0, rate, 8); }
+        }
+
+        /// <summary>
         /// AO 74 is zone 1's present setpoint, which the AHU's controller writes at priority 8 every
         /// step: the device holds the editor's value only if it came at a higher priority.
         /// </summary>

@@ -38,9 +38,8 @@ namespace ShizukuClient
             InitializeComponent();
             this.bacAddress = address;
             // The track bar steps in units of 60 s/s. For example, accRate 600 gives position 10.
-            // With ctrlSpd, accRate must be below 1020 (position 16 or less), or setting Value
-            // throws.
-            if (ctrlSpd) trackBar.Value = (int)Math.Floor(accRate / 60d);
+            // With ctrlSpd, a rate of 1020 or more stands at the top position (16).
+            if (ctrlSpd) trackBar.Value = Math.Min(trackBar.Maximum, (int)Math.Floor(accRate / 60d));
             else trackBar.Value = trackBar.Maximum;
             lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
 

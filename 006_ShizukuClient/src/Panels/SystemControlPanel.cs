@@ -66,10 +66,11 @@ namespace ShizukuClient.Panels
                     // through Invoke.
                     this.Invoke(new Action(() =>
                     {
-                        // Flag 1 means the rate is limited: a rate of 600 maps to tick 10. Flag 0
-                        // means full speed, shown as the maximum tick.
+                        // Flag 1 means the rate is limited: a rate of 600 maps to tick 10, and one
+                        // beyond the last tick stands there. Flag 0 means full speed, shown as the
+                        // maximum tick.
                         if (ctrlSpd)
-                            trackBar.Value = (int)Math.Floor(accRate / 60.0);
+                            trackBar.Value = Math.Min(trackBar.Maximum, (int)Math.Floor(accRate / 60.0));
                         else
                             trackBar.Value = trackBar.Maximum;
 
