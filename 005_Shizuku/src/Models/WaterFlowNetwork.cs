@@ -35,11 +35,11 @@ namespace Shizuku.Models
         private bool isOpAHS, isOpARS, isOpWSS;
         private bool isHeatStorageMode;
         private int ahpOperatingNumber;
-        private Popolo.HVAC.Circuit.CircuitNetwork cNet;
-        private Popolo.HVAC.Circuit.CircuitNode sHead1, sHead2, rHead;
-        private Popolo.HVAC.Circuit.Regulator[][] regs = new Popolo.HVAC.Circuit.Regulator[7][]; // 各コイルもしくは各支管の抵抗を決める弁
-        private Popolo.HVAC.Circuit.Regulator SRBypass = new Popolo.HVAC.Circuit.Regulator(0.0158, 150, RANGE_ABILITY, LINEAR_WEIGHT);
-        private Popolo.HVAC.Circuit.Regulator SSBypass = new Popolo.HVAC.Circuit.Regulator(0.0129, 250, RANGE_ABILITY, LINEAR_WEIGHT);
+        private CircuitNetwork cNet;
+        private CircuitNode sHead1, sHead2, rHead;
+        private Regulator[][] regs = new Regulator[7][]; // 各コイルもしくは各支管の抵抗を決める弁
+        private Regulator SRBypass = new Regulator(0.0158, 150, RANGE_ABILITY, LINEAR_WEIGHT);
+        private Regulator SSBypass = new Regulator(0.0129, 250, RANGE_ABILITY, LINEAR_WEIGHT);
         private double[][] vlvLifts = new double[7][];
         private double[][] coilRs = new double[7][]; // 各コイルに常時かかる抵抗
         private double[] pipeRs = new double[7]; // 各配管の抵抗
