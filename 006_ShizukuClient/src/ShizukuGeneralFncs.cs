@@ -79,11 +79,9 @@ namespace ShizukuClient {
                                 out result, 0, uint.MaxValue)) {
                 // The present value comes back as two values: the date is taken from the first and
                 // the time of day from the second. Sub-second parts are dropped.
-                DateTime pgDtm = (DateTime)result[0].Value;
-                DateTime dt_time = (DateTime)result[1].Value;
-                DateTime currentDTime = new DateTime(pgDtm.Year, pgDtm.Month, pgDtm.Day, dt_time.Hour, dt_time.Minute, dt_time.Second);
-
-                return currentDTime;
+                DateTime date = (DateTime)result[0].Value;
+                DateTime time = (DateTime)result[1].Value;
+                return new DateTime(date.Year, date.Month, date.Day, time.Hour, time.Minute, time.Second);
             } else return new DateTime();
         }
 
