@@ -206,16 +206,16 @@ namespace ShizukuClient
         /// </summary>
         enum obj_Indices
         {
-            obj_accRate = 00000000,
-            obj_styOccs = 00000001,
-            obj_dssOccs = 00000002,
-            obj_ctrlSpd = 00000003,
-            obj_e2r2 =    00000004,
-            obj_err  =    00000005,
-            obj_drr  =    00000006,
-            obj_makeBackup = 00000007,
-            obj_err_inst = 00000008,
-            obj_drr_inst = 00000009,
+            obj_accRate = 0,
+            obj_styOccs = 1,
+            obj_dssOccs = 2,
+            obj_ctrlSpd = 3,
+            obj_e2r2 = 4,
+            obj_err = 5,
+            obj_drr = 6,
+            obj_makeBackup = 7,
+            obj_err_inst = 8,
+            obj_drr_inst = 9,
 
         };
 

@@ -66,22 +66,20 @@ namespace ShizukuClient.Panels
             // Runs on the calling thread before polling starts, so subclasses can set up controls
             // there.
             initDraw();
+            await Task.Factory.StartNew(() =>
             {
-                await Task.Factory.StartNew(() =>
+                while (true)
                 {
-                    while (true)
-                    {
 
-                        if (ctSource.IsCancellationRequested) return;
-                        // 前回の制御ステップからの時間割
-                        Thread.Sleep(reload_millSec);
+                    if (ctSource.IsCancellationRequested) return;
+                    // 前回の制御ステップからの時間割
+                    Thread.Sleep(reload_millSec);
 
-                        // Called on a worker thread, so overrides must marshal to the UI thread
-                        // before touching controls.
-                        reDraw();
-                    }
-                },ctSource.Token);
-            }
+                    // Called on a worker thread, so overrides must marshal to the UI thread
+                    // before touching controls.
+                    reDraw();
+                }
+            },ctSource.Token);
         }
 
         protected virtual void reDraw()
