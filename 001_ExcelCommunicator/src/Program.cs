@@ -497,7 +497,7 @@ namespace ExcelCommunicator
                 ASN1.encode_closing_tag(buffer, 3);
                 // Trims the buffer to the bytes actually written, because the whole array is sent
                 // as the property value.
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 for (int n = 0; n < compList.Count; n++)
                 {
@@ -599,7 +599,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 
                 for (int n = 0; n < compList.Count; n++)
                 {
@@ -635,7 +635,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 for (int n = 0; n < compList.Count; n++)
                 {
@@ -778,7 +778,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 byte[] buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address101000, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 4), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
@@ -810,7 +810,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address101000, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 19), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
@@ -840,7 +840,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address101000, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 23), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
@@ -870,7 +870,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address101000, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 27), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
@@ -902,7 +902,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address101000, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 31), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
@@ -980,7 +980,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 byte[] buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address103000, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 4), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
@@ -1010,7 +1010,7 @@ namespace ExcelCommunicator
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize(ref buffer.buffer, (int)buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
 
                 buffArray = buffer.buffer;
                 if (bacnet_client.RawEncodedDecodedPropertyConfirmedRequest(address103001, new BacnetObjectId(BacnetObjectTypes.OBJECT_SCHEDULE, (uint)m + 4), BacnetPropertyIds.PROP_WEEKLY_SCHEDULE, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, ref buffArray))
