@@ -225,7 +225,7 @@ namespace ScheduleEditor
                 // The encode buffer is larger than the data written; trimming it to offset makes
                 // the raw request send only the encoded weekly schedule. Without this, trailing
                 // bytes would follow the closing tag.
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 for (int c = 0; c < CONTROLLER_NUMBER.Count; c++)
                 {
                     // The same trimmed byte array is handed to every controller; the method takes
@@ -327,7 +327,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 for (int c = 0; c < CONTROLLER_NUMBER.Count; c++)
                 {
                     byte[] outdata = buffer.buffer;
@@ -369,7 +369,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 for (int c = 0; c < CONTROLLER_NUMBER.Count; c++)
                 {
                     byte[] outdata = buffer.buffer;
@@ -459,7 +459,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 byte[] outdata = buffer.buffer;
 
                 if (bClient.RawEncodedDecodedPropertyConfirmedRequest(
@@ -496,7 +496,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 outdata = buffer.buffer;
 
                 if (bClient.RawEncodedDecodedPropertyConfirmedRequest(
@@ -533,7 +533,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 outdata = buffer.buffer;
 
                 if (bClient.RawEncodedDecodedPropertyConfirmedRequest(
@@ -570,7 +570,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 outdata = buffer.buffer;
 
                 if (bClient.RawEncodedDecodedPropertyConfirmedRequest(
@@ -609,7 +609,7 @@ namespace ScheduleEditor
                     ASN1.encode_closing_tag(buffer, 0);
                 }
                 ASN1.encode_closing_tag(buffer, 3);
-                Array.Resize<byte>(ref buffer.buffer, buffer.offset);
+                Array.Resize(ref buffer.buffer, buffer.offset);
                 outdata = buffer.buffer;
 
                 if (bClient.RawEncodedDecodedPropertyConfirmedRequest(
