@@ -92,7 +92,7 @@ namespace RemoteCommunicator
             if (!Directory.Exists(dir))
             {
                 Console.WriteLine("Warning : Can't find \"Communicators\" directory.");
-                return new AbstractShizukuBACnetCommunicator[0] { };
+                return new AbstractShizukuBACnetCommunicator[0];
             }
 
             var retList = new List<AbstractShizukuBACnetCommunicator>();
