@@ -37,10 +37,7 @@ namespace ShizukuClient
         {
             InitializeComponent();
             this.bacAddress = address;
-            // The track bar steps in units of 60 s/s. For example, accRate 600 gives position 10.
-            // With ctrlSpd, a rate of 1020 or more stands at the top position (16).
-            if (ctrlSpd) trackBar.Value = Math.Min(trackBar.Maximum, (int)Math.Floor(accRate / 60d));
-            else trackBar.Value = trackBar.Maximum;
+            trackBar.Value = ShizukuGeneralFncs.RatePosition(trackBar, accRate, ctrlSpd);
             lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
 
             // 0xBAC0 is the standard BACnet/IP UDP port, 47808. Each read can block the polling

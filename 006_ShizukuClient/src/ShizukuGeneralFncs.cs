@@ -18,6 +18,16 @@ namespace ShizukuClient {
         }
 
         /// <summary>
+        /// The speed track bar position for a rate read from the emulator: the rate over 60 while
+        /// the speed is controlled (600 gives 10, and a rate beyond the last position stands
+        /// there), the top position at full speed.
+        /// </summary>
+        internal static int RatePosition(TrackBar trackBar, uint accRate, bool ctrlSpd) {
+            if (ctrlSpd) return Math.Min(trackBar.Maximum, (int)Math.Floor(accRate / 60d));
+            else return trackBar.Maximum;
+        }
+
+        /// <summary>
         /// Each ordinal equals the object instance number read below: date-time is 0, outdoor
         /// temperature 1, humidity 2, and calendar1_name through calendar20_name are 23 through 42.
         /// </summary>

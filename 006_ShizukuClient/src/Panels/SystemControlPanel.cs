@@ -66,14 +66,7 @@ namespace ShizukuClient.Panels
                     // through Invoke.
                     this.Invoke(new Action(() =>
                     {
-                        // Flag 1 means the rate is limited: a rate of 600 maps to tick 10, and one
-                        // beyond the last tick stands there. Flag 0 means full speed, shown as the
-                        // maximum tick.
-                        if (ctrlSpd)
-                            trackBar.Value = Math.Min(trackBar.Maximum, (int)Math.Floor(accRate / 60.0));
-                        else
-                            trackBar.Value = trackBar.Maximum;
-
+                        trackBar.Value = ShizukuGeneralFncs.RatePosition(trackBar, accRate, ctrlSpd);
                         lbl_rate.Text = ShizukuGeneralFncs.RateText(trackBar);
                     }));
                 }
